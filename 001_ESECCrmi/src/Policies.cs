@@ -1,0 +1,337 @@
+using System;
+using System.Xml;
+using GfiLogging;
+using System.IO;
+using System.Globalization;
+
+namespace ESECCrmi
+{
+    /// <summary>
+    /// Policy list kept in the shared policies XML file, with a cursor over Policy nodes and a
+    /// named mutex so several processes can edit it in turn.
+    /// </summary>
+    public class Policies
+    {
+        XmlDocument xmlDoc;
+        XmlNodeList policyNodes; 
+        int m_currPolicyIndex;
+        double m_lastRead;
+        bool m_havingMutex;
+        CultureInfo cultinf;
+        /// <summary>
+        /// Static so every instance in a process shares one mutex object; the name lets separate
+        /// processes contend for the same lock.
+        /// </summary>
+        static MutexClass mutex;
+
+        public Policies()
+        {
+            //Use Global mutex because we will be trying to access this file from either instance of the CRMI
+            if (mutex == null)
+            {
+                mutex = new MutexClass("ESEC_CRMI_PolicyClass");
+            }
+
+            //En-US Culture to ensure "." (dot) for decimals.           
+            cultinf = new CultureInfo("en-US", false);
+            xmlDoc = new XmlDocument();
+
+            Load();
+        }
+
+        private int PolicyNodesCount()
+        {
+            try
+            {
+                policyNodes = xmlDoc.SelectNodes("ESECConfiguration/Policies/Policy");
+                return policyNodes.Count;
+            }
+            catch (Exception ex)
+            {
+                GFILog.LogError("Internal error occurred: " + ex.Message);
+                return 0;
+            }
+        }
+
+        /// <summary>
+        /// Returns the policy GUID for the name, or an empty string when no policy has that name or
+        /// the lookup fails.
+        /// </summary>
+        public string PolicyNameExists(string policyName)
+        {
+            try
+            {
+                XmlNode cNode = xmlDoc.SelectSingleNode("ESECConfiguration/Policies/Policy[@policyName=\"" + policyName + "\"]");
+
+                if (cNode == null)
+                    return "";
+
+                return cNode.Attributes["policyGUID"].Value;
+            }
+            catch (Exception ex)
+            {
+                GFILog.LogEntry(GFILogType.gfiERROR, "Unable to determine whether policy with name {0} exists: " + ex.Message, policyName);
+                return "";
+            }
+        }
+
+        public string PolicyIdExists(string policyGuid)
+        {
+            try
+            {
+                XmlNode cNode = xmlDoc.SelectSingleNode("ESECConfiguration/Policies/Policy[@policyGUID=\"" + policyGuid + "\"]");
+
+                if (cNode == null)
+                    return "";
+
+                return cNode.Attributes["policyName"].Value;
+            }
+            catch (Exception ex)
+            {
+                GFILog.LogEntry(GFILogType.gfiERROR, "Unable to determine whether policy with id {0} exists: " + ex.Message, policyGuid);
+                return "";
+            }
+        }
+
+
+        /// <summary>
+        /// Does not check for an existing name; callers should check PolicyNameExists first to
+        /// avoid two policies with the same name. Returns 1 on success and -1 on failure.
+        /// </summary>
+        public int AddPolicy(string policyName)
+        {
+            try
+            {
+                Utils utils = new Utils();
+
+                XmlElement xElm = xmlDoc.CreateElement("Policy");
+
+                XmlAttribute xAt = xmlDoc.CreateAttribute("policyGUID");
+                xAt.Value = System.Guid.NewGuid().ToString();
+                xElm.Attributes.Append(xAt);
+
+                xAt = xmlDoc.CreateAttribute("policyName");
+                xAt.Value = policyName;
+                xElm.Attributes.Append(xAt);
+
+                xmlDoc.SelectSingleNode("ESECConfiguration/Policies").AppendChild(xElm);
+
+                return 1;
+            }
+            catch (Exception ex)
+            {
+                GFILog.LogEntry(GFILogType.gfiERROR, "Unable to add policy {0}: " + ex.Message, policyName);
+                return -1;
+            }
+        }
+
+        public int RemovePolicy(string policyName)
+        {
+            try
+            {
+                XmlNode xNode = xmlDoc.SelectSingleNode("ESECConfiguration/Policies/Policy[@policyName=\"" + policyName + "\"]");
+                // The per-policy settings file is named after the GUID with its dashes removed, so
+                // the same form is used to find it.
+                string policyGuid = xNode.Attributes["policyGUID"].Value.Replace("-", "");
+
+                // The node is removed in memory only; the settings file below is deleted straight
+                // away, even though the list change needs a Save or Commit to be written.
+                xNode.ParentNode.RemoveChild(xNode);
+
+                //Remove the Policy Settings file.
+                if (File.Exists(Config.PoliciesFolder + policyGuid + ".xml"))
+                    File.Delete(Config.PoliciesFolder + policyGuid + ".xml");
+
+                return 1;
+            }
+            catch (Exception ex)
+            {
+                GFILog.LogEntry(GFILogType.gfiERROR, "Error removing policy {0}: " + ex.Message, policyName);
+                return -1;
+            }
+        }
+
+        public bool MoveFirstPolicy()
+        {
+            try
+            {
+                if (PolicyNodesCount() < 1)
+                {
+                    return false;
+                }
+
+                m_currPolicyIndex = 0;
+
+                return true;
+            }
+            catch (Exception ex)
+            {
+                GFILog.LogEntry(GFILogType.gfiERROR, "Unable to get the first policy: " + ex.Message);
+                return false;
+            }
+        }
+
+        public bool MoveNextPolicy()
+        {
+            try
+            {
+                if (++m_currPolicyIndex >= PolicyNodesCount())
+                    return false;
+
+                return true;
+            }
+            catch (Exception ex)
+            {
+                GFILog.LogEntry(GFILogType.gfiERROR, "Unable to select the next policy: " + ex.Message);
+                return false;
+            }
+        }
+
+        public bool MoveToPolicy(string policyName)
+        {
+            try
+            {
+                for (int i = 0; i < PolicyNodesCount(); i++)
+                {
+                    if (policyNodes[i].Attributes["policyName"].Value == policyName)
+                    {
+                        m_currPolicyIndex = i;
+                        return true;
+                    }
+                }
+                return false;
+            }
+            catch (Exception ex)
+            {
+                GFILog.LogEntry(GFILogType.gfiERROR, "Unable to select the policy {0}: " + ex.Message, policyName);
+                return false;
+            }
+        }
+
+        public string GetProperty(string propertyName)
+        {
+            try
+            {
+                // A missing attribute throws here and is returned as an empty string after
+                // logging.
+                return policyNodes[m_currPolicyIndex].Attributes[propertyName].Value;
+            }
+            catch (Exception ex)
+            {
+                GFILog.LogEntry(GFILogType.gfiERROR, "Unable to get property {0}: " + ex.Message, propertyName);
+                return "";
+            }
+        }
+
+        public void SetProperty(string propertyName, string propertyValue)
+        {
+            try
+            {
+                XmlAttribute xAt = policyNodes[m_currPolicyIndex].Attributes[propertyName];
+                if (xAt == null)
+                {
+                    xAt = xmlDoc.CreateAttribute(propertyName);
+                    policyNodes[m_currPolicyIndex].Attributes.Append(xAt);
+                }
+
+                xAt.Value = propertyValue;
+            }
+            catch (Exception ex)
+            {
+                GFILog.LogEntry(GFILogType.gfiERROR, "Unable to set property {0}: " + ex.Message, propertyName);
+            }
+        }
+
+        //Begin, Commit and Cancel Methods were added to resolve the policy data loss issue.
+        //All the CRMI processes can access the Policies.xml file parallely, 
+        //so in that case the Commit method will throw an exception and the Policy will not get saved
+        //resulting data loss. To prevent this from happening we denote a xx.Begin() method to start working
+        //on the file with exclusive access while obtaining a lock on the file.
+        //Commit() will be used to save the data along with releasing the lock.
+        //Cancel() will be used to undo all the modifications and release the lock.
+        //These also prevents inconsistency of data in cases of parallel access to the file.
+        #region Begin, Cancel and Commit.
+
+        public void Begin()
+        {
+            // Blocks until no other instance or process holds the lock; each Begin must be matched
+            // by Commit or Cancel, or other writers wait forever.
+            mutex.WaitOne();
+            m_havingMutex = true;
+            // Reloads after getting the lock so edits start from whatever another process last
+            // saved.
+            this.Reload();
+        }
+
+        public void Commit()
+        {
+            if (m_havingMutex)
+            {
+                // Save errors are logged and swallowed, so the mutex is still released when the
+                // write fails.
+                this.Save();
+                mutex.ReleaseMutex();
+                m_havingMutex = false;
+            }
+        }
+
+        public void Cancel()
+        {
+            if (m_havingMutex)
+            {
+                // Releases the lock without reloading; the unsaved edits stay in memory until the
+                // next Begin or Reload replaces them because the file is newer.
+                mutex.ReleaseMutex();
+                m_havingMutex = false;
+            }
+        }
+
+        #endregion
+
+
+        public void Reload()
+        {
+            try
+            {                
+                FileInfo fInfo = new FileInfo(Config.PoliciesXml);
+                // Compares the file's write time with the time of the last load, both as OLE
+                // Automation dates; the file is read again only when it changed after that load.
+                if (m_lastRead < fInfo.LastWriteTime.ToOADate())
+                {
+                    Load();
+                }
+            }
+            catch (Exception ex)
+            {
+                GFILog.LogError("Error refreshing Xml: " + ex.Message);            
+            }
+        }
+
+        private void Load()
+        {
+            try
+            {
+                xmlDoc.Load(Config.PoliciesXml);
+                // Records the time of the load, not the file's write time, so a write made during
+                // the load is not seen as newer.
+                m_lastRead = DateTime.Now.ToOADate();
+            }
+            catch (Exception ex)
+            {
+                GFILog.LogEntry(GFILogType.gfiERROR, "Unable to load xml file: " + ex.Message);
+            }
+        }
+
+        private void Save()
+        {
+            try
+            {
+                xmlDoc.Save(Config.PoliciesXml);
+            }
+            catch (Exception ex)
+            {
+                GFILog.LogEntry(GFILogType.gfiERROR, "Error while saving xml: " + ex.Message);
+            }
+        }
+    }
+}

@@ -1,0 +1,240 @@
+#region / Using Directives /
+
+using System;
+using System.Resources;
+using System.Xml;
+using System.IO;
+using GfiLogging;
+using System.Security.Principal;
+using System.Security.Cryptography;
+#endregion
+
+namespace ESECCrmi
+{
+	/// <summary>
+	/// Reads text from the branding file; a load failure leaves nodeMain null, and every
+	/// GetProperty then returns "" through the catch.
+	/// </summary>
+	public class Branding
+	{
+		private XmlNode nodeMain;
+		private XmlDocument doc;
+
+		public Branding()
+		{
+			try
+			{
+				doc = new XmlDocument();
+				doc.Load(General.Config.BrandingXml);
+				nodeMain = doc.SelectSingleNode("brandingstrings");
+			}
+			catch (Exception e)
+			{
+				GfiLogging.GFILog.LogError("Internal error occurred: " + e.Message);
+			}
+		}
+
+		public string GetProperty(string name)
+		{
+			try
+			{
+				GFILog.LogInfo("getting property...");
+				XmlNode nod = nodeMain.SelectSingleNode(name);
+				if (nod == null)
+				{			
+					return "";
+				}
+				return nod.InnerText;
+			}
+			catch (Exception e)
+			{
+				GfiLogging.GFILog.LogError("Eror getting property {0}:" + e.Message, name);
+			}
+			return "";
+		}
+	}
+	
+	/// <summary>
+	/// SetData encrypts and GetData decrypts; both need the same passphrase, salt, hash name,
+	/// iterations, IV and key size or decryption fails.
+	/// </summary>
+	public class StockEx
+	{
+		public string SetData(string plainText, string passPhrase, string saltValue, string hashAlgorithm, int passwordIterations, string initVector, int keySize)
+		{
+			// Convert strings into byte arrays.
+			// Let us assume that strings only contain ASCII codes.
+			// If strings include Unicode characters, use Unicode, UTF7, or UTF8 
+			// encoding.
+			byte[] initVectorBytes = System.Text.Encoding.ASCII.GetBytes(initVector);
+			// The IV is taken as ASCII bytes; its byte count must match the cipher block size, 16
+			// bytes by default, or CreateEncryptor throws.
+			byte[] saltValueBytes = System.Text.Encoding.ASCII.GetBytes(saltValue);
+ 
+			// Convert our plaintext into a byte array.
+			// Let us assume that plaintext contains UTF8-encoded characters.
+			byte[] plainTextBytes = System.Text.Encoding.UTF8.GetBytes(plainText);
+			
+			// First, we must create a password, from which the key will be derived.
+			// This password will be generated from the specified passphrase and 
+			// salt value. The password will be created using the specified hash 
+			// algorithm. Password creation can be done in several iterations.
+			PasswordDeriveBytes password = new PasswordDeriveBytes(passPhrase, saltValueBytes, hashAlgorithm, passwordIterations);
+			
+			// Use the password to generate pseudo-random bytes for the encryption
+			// key. Specify the size of the key in bytes (instead of bits).
+			byte[] keyBytes = password.GetBytes(keySize / 8);
+ 
+			// Create uninitialized Rijndael encryption object.
+			RijndaelManaged symmetricKey = new RijndaelManaged();
+			
+			// It is reasonable to set encryption mode to Cipher Block Chaining
+			// (CBC). Use default options for other symmetric key parameters.
+			symmetricKey.Mode = CipherMode.CBC;
+			
+			// Generate encryptor from the existing key bytes and initialization 
+			// vector. Key size will be defined based on the number of the key 
+			// bytes.
+			ICryptoTransform encryptor = symmetricKey.CreateEncryptor(keyBytes, initVectorBytes);
+			
+			// Define memory stream which will be used to hold encrypted data.
+			MemoryStream memoryStream = new MemoryStream();
+					
+			// Define cryptographic stream (always use Write mode for encryption).
+			CryptoStream cryptoStream = new CryptoStream(memoryStream, encryptor, CryptoStreamMode.Write);
+			// Start encrypting.
+			cryptoStream.Write(plainTextBytes, 0, plainTextBytes.Length);
+
+			// Finish encrypting.
+			cryptoStream.FlushFinalBlock();
+			
+			// Convert our encrypted data from a memory stream into a byte array.
+			byte[] cipherTextBytes = memoryStream.ToArray();
+
+			// Close both streams.
+			memoryStream.Close();
+			// Closing the memory stream first is harmless because the data was already copied out
+			// by ToArray.
+			cryptoStream.Close();
+			
+			// Convert encrypted data into a base64-encoded string.
+			string cipherText = Convert.ToBase64String(cipherTextBytes);
+			
+			// Return encrypted string.
+			return cipherText;
+		}
+
+		/// <summary>
+		/// Decrypts specified ciphertext using Rijndael symmetric key algorithm.
+		/// </summary>
+		/// <param name="cipherText">
+		/// Base64-formatted ciphertext value.
+		/// </param>
+		/// <param name="passPhrase">
+		/// Passphrase from which a pseudo-random password will be derived. The
+		/// derived password will be used to generate the encryption key.
+		/// Passphrase can be any string. In this example we assume that this
+		/// passphrase is an ASCII string.
+		/// </param>
+		/// <param name="saltValue">
+		/// Salt value used along with passphrase to generate password. Salt can
+		/// be any string. In this example we assume that salt is an ASCII string.
+		/// </param>
+		/// <param name="hashAlgorithm">
+		/// Hash algorithm used to generate password. Allowed values are: "MD5" and
+		/// "SHA1". SHA1 hashes are a bit slower, but more secure than MD5 hashes.
+		/// </param>
+		/// <param name="passwordIterations">
+		/// Number of iterations used to generate password. One or two iterations
+		/// should be enough.
+		/// </param>
+		/// <param name="initVector">
+		/// Initialization vector (or IV). This value is required to encrypt the
+		/// first block of plaintext data. For RijndaelManaged class IV must be 
+		/// exactly 16 ASCII characters long.
+		/// </param>
+		/// <param name="keySize">
+		/// Size of encryption key in bits. Allowed values are: 128, 192, and 256.
+		/// Longer keys are more secure than shorter keys.
+		/// </param>
+		/// <returns>
+		/// Decrypted string value.
+		/// </returns>
+		/// <remarks>
+		/// Most of the logic in this function is similar to the SetData
+		/// logic. In order for decryption to work, all parameters of this function
+		/// - except cipherText value - must match the corresponding parameters of
+		/// the SetData function which was called to generate the
+		/// ciphertext.
+		/// </remarks>
+		public string GetData(string cipherText, string passPhrase, string saltValue, string hashAlgorithm, int passwordIterations, string initVector, int keySize)
+		{
+			// An empty input is handed back unchanged, and is never Base64-decoded or decrypted; a
+			// null input throws here.
+			if (cipherText.Length == 0)
+				return cipherText;
+			
+			// Convert strings defining encryption key characteristics into byte
+			// arrays. Let us assume that strings only contain ASCII codes.
+			// If strings include Unicode characters, use Unicode, UTF7, or UTF8
+			// encoding.
+			byte[] initVectorBytes = System.Text.Encoding.ASCII.GetBytes(initVector);
+			// The salt and IV must be the same ASCII strings given to SetData.
+			byte[] saltValueBytes = System.Text.Encoding.ASCII.GetBytes(saltValue);
+			
+			// Convert our ciphertext into a byte array.
+			byte[] cipherTextBytes = System.Convert.FromBase64String(cipherText);
+			
+			// First, we must create a password, from which the key will be 
+			// derived. This password will be generated from the specified 
+			// passphrase and salt value. The password will be created using
+			// the specified hash algorithm. Password creation can be done in
+			// several iterations.
+			PasswordDeriveBytes password = new PasswordDeriveBytes(passPhrase, saltValueBytes, hashAlgorithm, passwordIterations);
+			
+			// Use the password to generate pseudo-random bytes for the encryption
+			// key. Specify the size of the key in bytes (instead of bits).
+			byte[] keyBytes = password.GetBytes(keySize / 8);
+			
+			// Create uninitialized Rijndael encryption object.
+			RijndaelManaged symmetricKey = new RijndaelManaged();
+			
+			// It is reasonable to set encryption mode to Cipher Block Chaining
+			// (CBC). Use default options for other symmetric key parameters.
+			symmetricKey.Mode = CipherMode.CBC;
+			
+			// Generate decryptor from the existing key bytes and initialization 
+			// vector. Key size will be defined based on the number of the key 
+			// bytes.
+			ICryptoTransform decryptor = symmetricKey.CreateDecryptor(keyBytes, initVectorBytes);
+
+			// Define memory stream which will be used to hold encrypted data.
+			MemoryStream memoryStream = new MemoryStream(cipherTextBytes);
+					
+			// Define cryptographic stream (always use Read mode for decryption).
+			CryptoStream cryptoStream = new CryptoStream(memoryStream, decryptor,
+				CryptoStreamMode.Read);
+
+			// Since at this point we don't know what the size of decrypted data
+			// will be, allocate the buffer long enough to hold ciphertext;
+			// plaintext is never longer than ciphertext.
+			byte[] plainTextBytes = new byte[cipherTextBytes.Length];
+			
+			// Start decrypting.
+			int decryptedByteCount = cryptoStream.Read(plainTextBytes, 0, plainTextBytes.Length);
+			
+			// Close both streams.
+			memoryStream.Close();
+			// The plaintext is taken from a single Read call, so decryptedByteCount is used as the
+			// whole result length.
+			cryptoStream.Close();
+			
+			// Convert decrypted data into a string. 
+			// Let us assume that the original plaintext string was UTF8-encoded.
+			string plainText = System.Text.Encoding.UTF8.GetString(plainTextBytes, 0, decryptedByteCount);
+
+			// Return decrypted string.   
+			return plainText;
+		}
+	}
+}

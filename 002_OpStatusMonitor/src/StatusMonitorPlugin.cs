@@ -1,0 +1,469 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Security.Principal;
+using System.Threading;
+
+using OpCommon;
+using ESECCrmi;
+using DeploymentComm;
+using LandetroLogging;
+using Remote;
+using System.Runtime.Remoting;
+using System.Runtime.Remoting.Channels;
+using System.Runtime.Remoting.Channels.Ipc;
+namespace OpStatusMonitor
+{
+    public class StatusMonitorPlugin : OpCommon.PluginBase, OpCommon.IPlugin
+    {
+        private string Name = "OpStatusMonitor";
+
+        private TransferClass ui_Transfer = null;
+        private TransferClass op_Transfer = null;
+
+        private ObjRef op_Service = null;
+
+        private IpcChannel op_Channel = null;
+        const int BeepVerifySeconds = 20;
+
+        List<string> activeUIList;
+        List<string> removeUIList;
+        internal object activeUiListSynchrObj;
+
+        BeeperHandler beeperHandler;
+
+        public override string PluginName
+        {
+            get { return this.Name; }
+        }
+
+        public override bool Initialize(OpCommon.IServiceProvider serviceProvider, List<string> usedProtocols)
+        {
+            base.Initialize(serviceProvider, usedProtocols);
+
+            LANDETROLog.LogInfo("Status monitor plugin Initialization...");
+
+            usedProtocols.Add("InsertAgentLogs");
+            usedProtocols.Add("AgentStatus");
+            usedProtocols.Add("BeeperEvent");
+            usedProtocols.Add("DeploymentEvent");
+            usedProtocols.Add("AddComputerEvent");
+            usedProtocols.Add("UpdateComputerEvent");
+            usedProtocols.Add("DeleteComputerEvent");
+            usedProtocols.Add("InvalidLicense");
+            usedProtocols.Add("ComputerDeployedEvent");
+
+            activeUIList = new List<string>();
+            removeUIList = new List<string>();
+            activeUiListSynchrObj = new Object();
+
+
+            beeperHandler = new BeeperHandler();
+
+            beeperHandler.eventUIMessageSend += new BeeperHandler.delegateUIMessageSend(NotifyAllUIs);
+
+            StartListen();
+
+            ESECCrmi.Policies pol = new ESECCrmi.Policies();
+            bool haspol = pol.MoveFirstPolicy();
+            while (haspol)
+            {
+                string g = pol.GetProperty("policyGUID");
+                if (g != "")
+                {
+                    PolicySettings ps = new PolicySettings(g);
+                    if (ps != null)
+                    {
+                        string cmp1 = g.Replace("-", "").ToLower();
+                        if (ps.SelectNode(""))
+                        {
+                            string cmp2 = ps.GetNodeProperty("guid").Replace("-", "").ToLower();
+                            if (cmp1 != cmp2)
+                            {
+                                LANDETROLog.LogInfo("Correcting policy guid in xml: {0}", cmp1 + ".xml");
+                                ps.SetNodeProperty("guid", g);
+                                ps.Save();
+
+                                Computers com = new Computers();
+                                com.Begin();
+                                Computer c1 = com.GetFirstComputer("");
+                                bool upd = false;
+                                while (c1 != null)
+                                {
+                                    if (c1.PolicyGuid != g)
+                                    {
+                                        c1.PolicyGuid = g;
+                                        com.UpdateComputer(c1);
+                                        upd = true;
+                                    }
+                                    c1 = com.GetNextComputer("");
+                                }
+                                if (upd)
+                                    com.Commit();
+                                else
+                                    com.Cancel();
+                            }
+                        }
+                    }
+                }
+
+                haspol = pol.MoveNextPolicy();
+            }
+            
+            return true;
+        }
+
+        public override Object ProcessData(string protocolName, Object protocol)
+        {
+            try
+            {
+                LANDETROLog.LogInfo("ProcessData received!");
+
+                switch (protocolName)
+                {
+                    case "InsertAgentLogs":
+                    LANDETROLog.LogEntry(LANDETROLogType.Information, "Agent log event.");
+
+                    List<AgentLogsEntry> agentLogsEntryCollection = (List<AgentLogsEntry>)protocol;
+                    NotifyAllUIs(protocolName, agentLogsEntryCollection);
+
+                    break;
+                    case "AgentStatus":
+                       {
+                        LANDETROLog.LogEntry(LANDETROLogType.Information, "Agent status event.");
+                        List<AgentStatusEntry> agentStatus = (List<AgentStatusEntry>)protocol;
+                        NotifyAllUIs(protocolName, agentStatus);
+
+                        break;
+                       }
+                    case "BeeperEvent":
+                         LANDETROLog.LogEntry(LANDETROLogType.Information, "Beeper event.");
+                         BeeperData beeperObj = (BeeperData)protocol;
+
+
+                         beeperObj.LastUpdateTime = DateTime.Now.ToOADate();
+
+                         LANDETROLog.LogInfo("ComputerGuid={0}, compname={1}", beeperObj.ComputerGUID, beeperObj.ComputerName);
+                         LANDETROLog.LogInfo("lastupdate={0}, policychk={1}, policyguid={2}", beeperObj.LastUpdateTime, beeperObj.PolicyCheckSum, beeperObj.PolicyGUID);
+
+                         //Check if agent has last sent a beep in less than BeepVerifySeconds seconds, in that case discard this beep
+                         ESECCrmi.Beeping beeping = new ESECCrmi.Beeping();
+                         beeping.Begin();
+                         string lb = beeping.GetBeep(beeperObj.ComputerGUID);
+                         beeping.Cancel();
+                         if (lb != "")
+                         {
+                             DateTime dt = DateTime.FromOADate(ESECCrmi.Utils.SafeConvertToDouble(lb));
+                             if (dt < DateTime.Now)
+                             {
+                                 if (dt.AddSeconds(BeepVerifySeconds) > DateTime.Now)
+                                 {
+                                     LANDETROLog.LogInfo("Last beep from this computer was received less than {0} seconds ago! Beep will be ignored!", BeepVerifySeconds);
+                                     return null;
+                                 }
+                             }
+                         }
+
+                         beeperHandler.AddBeep(beeperObj);
+                         NotifyAllUIs(protocolName, beeperObj);
+
+                         break;
+                    case "DeploymentEvent":
+                         LANDETROLog.LogEntry(LANDETROLogType.Information, "Deployment event.");
+                         DeploymentStatusArgs deploymentStatusArgs = (DeploymentStatusArgs)protocol;
+                         NotifyAllUIs(protocolName, deploymentStatusArgs);
+                         break;
+
+                    case "AddComputerEvent":
+                    case "UpdateComputerEvent":
+                    case "DeleteComputerEvent":
+                        LANDETROLog.LogEntry(LANDETROLogType.Information, protocolName);
+                        NotifyAllUIs(protocolName, protocol);
+                        break;
+                    case "InvalidLicense":
+                         LANDETROLog.LogEntry(LANDETROLogType.Information, "Invalid license event.");
+                         InvalidLicense invLicense = (InvalidLicense)protocol;
+                         this.beeperHandler.AddInvalidLicenseNotification(invLicense.ComputerGuid);
+                        break;
+                    case "ComputerDeployedEvent":
+                         LANDETROLog.LogEntry(LANDETROLogType.Information, "Computer deploy event.");
+                         // OpDeploy has finished the deployment to a certain computer
+                         Computer computer = (Computer)protocol;
+                         this.beeperHandler.RemoveComputerFromBeeps(computer.ComputerGuid);
+
+                         LANDETROLog.LogEntry(LANDETROLogType.Information, "Computer deploy event on: {0}", computer.ComputerName);
+
+                         beeping = new ESECCrmi.Beeping();
+                         beeping.Begin();
+
+                         if (beeping.SetBeep(computer.ComputerGuid, DateTime.Now.ToOADate().ToString(new CultureInfo("en-US")))) beeping.Commit();
+
+                         //Update computer
+                         ESECCrmi.Computers computers = new ESECCrmi.Computers();
+                         computers.Begin();
+                         computers.UpdateComputer(computer);
+                         computers.Commit();
+
+                         NotifyAllUIs("UpdateComputerEvent", computer);
+
+                         LANDETROLog.LogEntry(LANDETROLogType.Information, "Computer '{0}' has been updated as deployment complete.", computer.ComputerName);
+
+                         break;
+                    default:
+                        LANDETROLog.LogEntry(LANDETROLogType.Error, "Unknown protocol name: {0}", protocolName);
+                        break;
+                }
+            }
+            catch (Exception e) { LANDETROLog.LogEntry(LANDETROLogType.Error, "Unknown exception in ProcessData: {0}", e.Message); }
+            return null;
+        }
+
+        public override void Uninitialize()
+        {
+            base.Uninitialize();
+            LANDETROLog.LogEntry(LANDETROLogType.Information, ">> Uninitialize OpStatusMonitor.");
+            StopListen();
+            LANDETROLog.LogEntry(LANDETROLogType.Information, ">> OPStatusMonitor uninitialized.");
+        }
+
+        #region Listen methods
+       
+
+        
+        //METHOD: StartListen
+        private void StartListen()
+        {
+
+
+            try
+            {
+                IDictionary properties = new Hashtable();
+                properties["name"] = "ESEC4StatusMonitorOperationalRemotingService";
+                properties["portName"] = "SMOperationalRemotingPort";
+                properties["exclusiveAddressUse"] = false;
+                properties["tokenImpersonationLevel"] = TokenImpersonationLevel.Impersonation;
+                properties["includeVersions"] = false;
+
+                properties["strictBinding"] = false;
+                properties["secure"] = true;
+
+                NTAccount everyone = (NTAccount)new SecurityIdentifier("S-1-1-0").Translate(typeof(NTAccount));
+                string strEveryone = everyone.ToString(); ;
+                properties["authorizedGroup"] = strEveryone;
+
+                op_Channel = new IpcChannel(properties, null, null);
+
+                ChannelServices.RegisterChannel(op_Channel, false);
+
+                op_Transfer = new TransferClass();
+                op_Service = RemotingServices.Marshal(op_Transfer, "ESEC4StatusMonitorOperationalRemotingService");
+
+                op_Transfer.eventServerCall += new TransferClass.delegateServerCall(this.OnUIEvent);
+                LANDETROLog.LogInfo("SM OP listening...");
+            }
+            catch (Exception err)
+            {
+                LANDETROLog.LogEntry(LANDETROLogType.Information, "Error why trying to start listening on StatusMonitor OP: {0}", err.Message);
+            }
+        }
+        //METHOD: StopListen
+        private void StopListen()
+        {
+            try
+            {
+                if (op_Service != null) RemotingServices.Unmarshal(op_Service);
+
+                if (op_Transfer != null) RemotingServices.Disconnect(op_Transfer);
+
+                if (op_Channel != null) ChannelServices.UnregisterChannel(op_Channel);
+
+                op_Service = null;
+                op_Transfer = null;
+                op_Channel = null;
+            }
+            catch (Exception err)
+            {
+                LANDETROLog.LogEntry(LANDETROLogType.Information, "Error why stopping listening on StatusMonitor OP: {0}", err.Message);
+            }
+
+        }
+        #endregion
+
+         private void OnUIEvent(TransferAction sm_Action)
+        {
+            try
+            {
+                switch (sm_Action.protocolName)
+                {
+                    case "UIStart":
+                        {
+                            LANDETROLog.LogInfo("UI Started.");
+                            AddUIToList((String) sm_Action.data);
+                            SendData("UIStart");
+                            break;
+                        }
+                    case "UIStop":
+                        {
+                            LANDETROLog.LogInfo("UI Stopped.");
+                            RemoveUIFromList((String) sm_Action.data);
+                            SendData("UIStop");
+
+                            break;
+                        }
+                    case "UIInitialized":
+                        {
+                            LANDETROLog.LogInfo("UI Initialized.");
+                            SendData("UIStart");
+                            break;
+                        }
+                    default:
+                        {
+                            LANDETROLog.LogError("Unknown protocol found: {0}", sm_Action.protocolName);
+                            break;
+                        }
+                }
+            }
+            catch (Exception err) { LANDETROLog.LogError("Unknown exception: {0}", err.Message); }
+
+        }
+
+        //This function notifies all active UIs
+        private void NotifyAllUIs(string protocolName, Object dataObject)
+        {
+            bool locked = false;
+
+            try
+            {
+                if (locked = Monitor.TryEnter(activeUiListSynchrObj, 10000))
+                {
+                    LANDETROLog.LogInfo("Active UI count = {0}", activeUIList.Count);
+
+                    if (activeUIList.Count > 0)
+                    {
+                        TransferAction action = new TransferAction();
+                        action.protocolName = protocolName;
+                        action.data = dataObject;
+
+                        foreach (String uu in activeUIList)
+                        {
+                            try
+                            {
+                                ui_Transfer = (TransferClass)Activator.GetObject(typeof(TransferClass), uu);
+                                ui_Transfer.CallServer(action);
+                                LANDETROLog.LogInfo("Notification sent to UI: {0}", uu);
+                            }
+                            catch (RemotingException err)
+                            {
+                                LANDETROLog.LogError("Error communicating with UI: {0}. Removing UI instance {1} from active UI list.", err.Message, uu);
+                                
+                                //Schedule for removal
+                                try
+                                {
+                                    if (!removeUIList.Contains(uu))
+                                        removeUIList.Add(uu);
+                                }
+                                catch (Exception) { }
+                            }
+                        }
+                        //If any UIs are to be removed
+                        if (removeUIList.Count > 0)
+                            UpdateUiList();
+                    }
+                }
+                else
+                {
+                    LANDETROLog.LogWarning("Unable to synchronize active UI list in a given time amount.");
+                }
+            }
+            catch (Exception e)
+            {
+                LANDETROLog.LogError("Unknown exception when notifying all UIs: {0}", e.Message);
+            }
+            finally
+            {
+                if(locked)
+                    Monitor.Exit(activeUiListSynchrObj);
+            }
+        }
+        private void UpdateUiList()
+        {
+            bool locked = false;
+            try
+            {
+                if (locked = Monitor.TryEnter(activeUiListSynchrObj, 10000))
+                {
+                    //Remove dead UIs
+                    foreach (String remUI in removeUIList)
+                    {
+                        activeUIList.Remove(remUI);
+                    }
+                    removeUIList.Clear();
+                }
+                else
+                {
+                    LANDETROLog.LogWarning("Unable to synchronize active UI list in a given time amount.");
+                }
+            }
+            catch (Exception e)
+            {
+                LANDETROLog.LogError("Unknown exception when updating UI list: {0}", e.Message);
+            }
+            finally
+            {
+                if (locked)
+                    Monitor.Exit(activeUiListSynchrObj);
+            }
+        }
+        private void AddUIToList(String ui)
+        {
+            bool locked = false;
+            try
+            {
+                if (locked = Monitor.TryEnter(activeUiListSynchrObj, 10000))
+                {
+                    if (activeUIList.IndexOf(ui) < 0)
+                        activeUIList.Add(ui);
+                }
+                else
+                {
+                    LANDETROLog.LogWarning("Unable to synchronize active UI list in a given time amount.");
+                }
+            }
+            catch (Exception e)
+            {
+                LANDETROLog.LogError("Unknown exception while trying to add UI to active UI list: {0}", e.Message);
+            }
+            finally
+            {
+                if (locked)
+                    Monitor.Exit(activeUiListSynchrObj);
+            }
+        }
+        private void RemoveUIFromList(String ui)
+        {
+            bool locked = false;
+            try
+            {
+                if (locked = Monitor.TryEnter(activeUiListSynchrObj, 10000))
+                {
+                    if (activeUIList.IndexOf(ui) >= 0)
+                        activeUIList.Remove(ui);
+                }
+                else
+                {
+                    LANDETROLog.LogWarning("Unable to synchronize active UI list in a given time amount.");
+                }
+            }
+            catch (Exception e)
+            {
+                LANDETROLog.LogError("Unknown exception while trying to add UI to active UI list: {0}", e.Message);
+            }
+            finally
+            {
+                if (locked)
+                    Monitor.Exit(activeUiListSynchrObj);
+            }
+        }
+    }
+}
