@@ -92,7 +92,7 @@ namespace ESECCrmi {
 			{
 				// Construction never throws. On a load failure the instance is left with an empty
 				// list and empty dictionaries.
-				GFILog.LogEntry(GFILogType.error, "Error in Computers constructor: " + ex.Message);
+				GFILog.LogEntry(GFILogType.Error, "Error in Computers constructor: " + ex.Message);
 			}
 			finally
 			{
@@ -215,7 +215,7 @@ namespace ESECCrmi {
 			}
 			catch(Exception ex)
 			{
-				GFILog.LogEntry(GFILogType.error, "Error while trying to get computer count: " + ex.Message);
+				GFILog.LogEntry(GFILogType.Error, "Error while trying to get computer count: " + ex.Message);
 				return -1;
 			}
 		}
@@ -237,7 +237,7 @@ namespace ESECCrmi {
 			}
 			catch(Exception ex)
 			{
-				GFILog.LogEntry(GFILogType.error, "Error while trying to get computer count: " + ex.Message);
+				GFILog.LogEntry(GFILogType.Error, "Error while trying to get computer count: " + ex.Message);
 				return null;
 			}
 		}
@@ -263,7 +263,7 @@ namespace ESECCrmi {
 			}
 			catch(Exception ex)
 			{
-				GFILog.LogEntry(GFILogType.error, "Error while trying to determine whether computer exists: " + ex.Message);
+				GFILog.LogEntry(GFILogType.Error, "Error while trying to determine whether computer exists: " + ex.Message);
 				return false;
 			}
 		}
@@ -291,7 +291,7 @@ namespace ESECCrmi {
 			}
 			catch(Exception ex)
 			{
-				GFILog.LogEntry(GFILogType.error, "Error while trying to determine whether computer exists: " + ex.Message);
+				GFILog.LogEntry(GFILogType.Error, "Error while trying to determine whether computer exists: " + ex.Message);
 				return false;
 			}
 		}
@@ -380,7 +380,7 @@ namespace ESECCrmi {
 			}
 			catch(Exception ex)
 			{
-				GFILog.LogEntry(GFILogType.error, "Unable to get the first computer: " + ex.Message);
+				GFILog.LogEntry(GFILogType.Error, "Unable to get the first computer: " + ex.Message);
 				return null;
 			}
 		}
@@ -414,7 +414,7 @@ namespace ESECCrmi {
 			}
 			catch(Exception ex)
 			{
-				GFILog.LogEntry(GFILogType.error, "Unable to get the next computer: " + ex.Message);
+				GFILog.LogEntry(GFILogType.Error, "Unable to get the next computer: " + ex.Message);
 				return null;
 			}
 		}
@@ -439,7 +439,7 @@ namespace ESECCrmi {
 			}
 			catch(Exception ex)
 			{
-				GFILog.LogEntry(GFILogType.error, "Unable to get the computer with id {0}: " + ex.Message, computerGuid);
+				GFILog.LogEntry(GFILogType.Error, "Unable to get the computer with id {0}: " + ex.Message, computerGuid);
 				return null;
 			}
 		}
@@ -459,7 +459,7 @@ namespace ESECCrmi {
 			}
 			catch(Exception ex)
 			{
-				GFILog.LogEntry(GFILogType.error, "Unable to get the computer with name {0}: " + ex.Message, computerName);
+				GFILog.LogEntry(GFILogType.Error, "Unable to get the computer with name {0}: " + ex.Message, computerName);
 				return null;
 			}
 		}
@@ -496,7 +496,7 @@ namespace ESECCrmi {
 			}
 			catch(Exception ex)
 			{
-				GFILog.LogEntry(GFILogType.error, "Error while adding new computer: " + ex.Message);
+				GFILog.LogEntry(GFILogType.Error, "Error while adding new computer: " + ex.Message);
 				return -1;
 			}
 		}
@@ -530,7 +530,7 @@ namespace ESECCrmi {
 			}
 			catch(Exception ex)
 			{
-				GFILog.LogEntry(GFILogType.error, "Unable to remove computer: " + ex.Message);
+				GFILog.LogEntry(GFILogType.Error, "Unable to remove computer: " + ex.Message);
 				return -3;
 			}
 		}
@@ -599,7 +599,7 @@ namespace ESECCrmi {
 			}
 			catch(Exception ex)
 			{
-				GFILog.LogEntry(GFILogType.error, "Error updating computer: " + ex.Message);
+				GFILog.LogEntry(GFILogType.Error, "Error updating computer: " + ex.Message);
 				return -3;
 			}
 		}
@@ -733,7 +733,7 @@ namespace ESECCrmi {
 			}
 			catch(Exception ex)
 			{
-				GFILog.LogEntry(GFILogType.error, "Unable to de-serialize xml file into computer handler: " + ex.Message);
+				GFILog.LogEntry(GFILogType.Error, "Unable to de-serialize xml file into computer handler: " + ex.Message);
 				Exception newEx = new Exception("Error de-serializing xml", ex);
 				throw newEx;
 			}
@@ -770,7 +770,7 @@ namespace ESECCrmi {
 			}
 			catch(Exception ex)
 			{
-				GFILog.LogEntry(GFILogType.error, "Error while saving xml: " + ex.Message);
+				GFILog.LogEntry(GFILogType.Error, "Error while saving xml: " + ex.Message);
 
 			}
 		}

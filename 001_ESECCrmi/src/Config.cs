@@ -458,7 +458,7 @@ namespace ESECCrmi
         {
             try
             {   
-                GFILog.LogEntry(GFILogType.Info, "Initializing CRMI... ");
+                GFILog.LogEntry(GFILogType.Information, "Initializing CRMI... ");
 
                 // Named lock "ESEC_CRMI_Main", reachable through the Mutex property.
                 m_mutex = new MutexClass("ESEC_CRMI_Main");

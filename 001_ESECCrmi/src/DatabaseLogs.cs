@@ -40,7 +40,7 @@ namespace ESECCrmi
             }
             catch (Exception ex)
             {
-                GFILog.LogEntry(GFILogType.gfiERROR, "Unable to get the first agent log: " + ex.Message);
+                GFILog.LogEntry(GFILogType.Error, "Unable to get the first agent log: " + ex.Message);
                 return null;
             }      
         }
@@ -58,7 +58,7 @@ namespace ESECCrmi
             }
             catch (Exception ex)
             {
-                GFILog.LogEntry(GFILogType.gfiERROR, "Unable to get the first agent log: " + ex.Message);
+                GFILog.LogEntry(GFILogType.Error, "Unable to get the first agent log: " + ex.Message);
                 return null;
             }
         }
@@ -76,7 +76,7 @@ namespace ESECCrmi
             }
             catch (Exception ex)
             {
-                GFILog.LogEntry(GFILogType.gfiERROR, "Error while adding new agent log: " + ex.Message);
+                GFILog.LogEntry(GFILogType.Error, "Error while adding new agent log: " + ex.Message);
                 return false;
             }
         }
@@ -134,7 +134,7 @@ namespace ESECCrmi
             }
             catch (Exception ex)
             {
-              GFILog.LogEntry(GFILogType.gfiERROR, "Unable to de-serialize xml file into a list of AgentLogsEntries: " + ex.Message);
+              GFILog.LogEntry(GFILogType.Error, "Unable to de-serialize xml file into a list of AgentLogsEntries: " + ex.Message);
               Exception ex1 = new Exception("Error de-serializing xml", ex);
               throw ex1;
             }
@@ -172,7 +172,7 @@ namespace ESECCrmi
             }
             catch (Exception ex)
             {
-                GFILog.LogEntry(GFILogType.gfiERROR, "Error while saving xml: " + ex.Message);
+                GFILog.LogEntry(GFILogType.Error, "Error while saving xml: " + ex.Message);
             }
         }
     }

@@ -135,7 +135,7 @@ namespace ESECCrmi
 			try
 			{
 				m_xmlDoc = new XmlDocument();
-				m_xmlDoc.Load(General.Config.AlertsXml);
+				m_xmlDoc.Load(Config.AlertsXml);
 				// The mutex is created after the load, so if loading throws, mutex stays null and
 				// WaitOne will fail.
 				mutex = new MutexClass("ESEC_CRMI_Alerts");
@@ -265,7 +265,7 @@ namespace ESECCrmi
 
 				// Unlike the other edits, removing a user writes the file at once.
 				nod.ParentNode.RemoveChild(nod);
-				m_xmlDoc.Save(General.Config.AlertsXml);
+				m_xmlDoc.Save(Config.AlertsXml);
 
 				return 1;
 			}
@@ -564,7 +564,7 @@ namespace ESECCrmi
 		{
 			try
 			{
-				m_xmlDoc.Save(General.Config.AlertsXml);
+				m_xmlDoc.Save(Config.AlertsXml);
 				
 				return 1;
 

@@ -70,7 +70,7 @@ namespace ESECCrmi
             }
             catch (Exception ex)
             {
-                GFILog.LogEntry(GFILogType.gfiERROR, "Unable to determine whether policy with name {0} exists: " + ex.Message, policyName);
+                GFILog.LogEntry(GFILogType.Error, "Unable to determine whether policy with name {0} exists: " + ex.Message, policyName);
                 return "";
             }
         }
@@ -88,7 +88,7 @@ namespace ESECCrmi
             }
             catch (Exception ex)
             {
-                GFILog.LogEntry(GFILogType.gfiERROR, "Unable to determine whether policy with id {0} exists: " + ex.Message, policyGuid);
+                GFILog.LogEntry(GFILogType.Error, "Unable to determine whether policy with id {0} exists: " + ex.Message, policyGuid);
                 return "";
             }
         }
@@ -120,7 +120,7 @@ namespace ESECCrmi
             }
             catch (Exception ex)
             {
-                GFILog.LogEntry(GFILogType.gfiERROR, "Unable to add policy {0}: " + ex.Message, policyName);
+                GFILog.LogEntry(GFILogType.Error, "Unable to add policy {0}: " + ex.Message, policyName);
                 return -1;
             }
         }
@@ -146,7 +146,7 @@ namespace ESECCrmi
             }
             catch (Exception ex)
             {
-                GFILog.LogEntry(GFILogType.gfiERROR, "Error removing policy {0}: " + ex.Message, policyName);
+                GFILog.LogEntry(GFILogType.Error, "Error removing policy {0}: " + ex.Message, policyName);
                 return -1;
             }
         }
@@ -166,7 +166,7 @@ namespace ESECCrmi
             }
             catch (Exception ex)
             {
-                GFILog.LogEntry(GFILogType.gfiERROR, "Unable to get the first policy: " + ex.Message);
+                GFILog.LogEntry(GFILogType.Error, "Unable to get the first policy: " + ex.Message);
                 return false;
             }
         }
@@ -182,7 +182,7 @@ namespace ESECCrmi
             }
             catch (Exception ex)
             {
-                GFILog.LogEntry(GFILogType.gfiERROR, "Unable to select the next policy: " + ex.Message);
+                GFILog.LogEntry(GFILogType.Error, "Unable to select the next policy: " + ex.Message);
                 return false;
             }
         }
@@ -203,7 +203,7 @@ namespace ESECCrmi
             }
             catch (Exception ex)
             {
-                GFILog.LogEntry(GFILogType.gfiERROR, "Unable to select the policy {0}: " + ex.Message, policyName);
+                GFILog.LogEntry(GFILogType.Error, "Unable to select the policy {0}: " + ex.Message, policyName);
                 return false;
             }
         }
@@ -218,7 +218,7 @@ namespace ESECCrmi
             }
             catch (Exception ex)
             {
-                GFILog.LogEntry(GFILogType.gfiERROR, "Unable to get property {0}: " + ex.Message, propertyName);
+                GFILog.LogEntry(GFILogType.Error, "Unable to get property {0}: " + ex.Message, propertyName);
                 return "";
             }
         }
@@ -238,7 +238,7 @@ namespace ESECCrmi
             }
             catch (Exception ex)
             {
-                GFILog.LogEntry(GFILogType.gfiERROR, "Unable to set property {0}: " + ex.Message, propertyName);
+                GFILog.LogEntry(GFILogType.Error, "Unable to set property {0}: " + ex.Message, propertyName);
             }
         }
 
@@ -318,7 +318,7 @@ namespace ESECCrmi
             }
             catch (Exception ex)
             {
-                GFILog.LogEntry(GFILogType.gfiERROR, "Unable to load xml file: " + ex.Message);
+                GFILog.LogEntry(GFILogType.Error, "Unable to load xml file: " + ex.Message);
             }
         }
 
@@ -330,7 +330,7 @@ namespace ESECCrmi
             }
             catch (Exception ex)
             {
-                GFILog.LogEntry(GFILogType.gfiERROR, "Error while saving xml: " + ex.Message);
+                GFILog.LogEntry(GFILogType.Error, "Error while saving xml: " + ex.Message);
             }
         }
     }

@@ -86,7 +86,7 @@ namespace ESECCrmi
 			}
 			catch (Exception ex)
 			{
-				GFILog.LogEntry(GFILogType.ktError, "Error in constructor: " + ex.Message);
+				GFILog.LogEntry(GFILogType.Error, "Error in constructor: " + ex.Message);
 			}
 		}
 		
@@ -1312,7 +1312,7 @@ namespace ESECCrmi
 			}
 			catch(Exception ex)
 			{
-				GFILog.LogEntry(GFILogType.ktError, "Error determining whether device exists: " + ex.Message);
+				GFILog.LogEntry(GFILogType.Error, "Error determining whether device exists: " + ex.Message);
 				return "";
 			}
 		}
@@ -1339,7 +1339,7 @@ namespace ESECCrmi
 			}
 			catch(Exception ex)
 			{
-				GFILog.LogEntry(GFILogType.ktError, "Error determining whether device {0} exists: " + ex.Message, deviceId);
+				GFILog.LogEntry(GFILogType.Error, "Error determining whether device {0} exists: " + ex.Message, deviceId);
 				return false;
 			}
 		}
@@ -1647,7 +1647,7 @@ namespace ESECCrmi
 			}
 			catch(Exception ex)
 			{
-				GFILog.LogEntry(GFILogType.ktError, "Error updating list from xml: " + ex.Message);
+				GFILog.LogEntry(GFILogType.Error, "Error updating list from xml: " + ex.Message);
 			}
 		}
 
@@ -1697,7 +1697,7 @@ namespace ESECCrmi
 			}
 			catch(Exception ex)
 			{
-				GFILog.LogEntry(GFILogType.ktError, "Error loading xml file: " + ex.Message);
+				GFILog.LogEntry(GFILogType.Error, "Error loading xml file: " + ex.Message);
 			}
 		}
 		#endregion
@@ -1714,7 +1714,7 @@ namespace ESECCrmi
 			}
 			catch(Exception ex)
 			{
-				GFILog.LogEntry(GFILogType.ktError, "Error saving xml: " + ex.Message);
+				GFILog.LogEntry(GFILogType.Error, "Error saving xml: " + ex.Message);
                 return false;
 			}
 		}

@@ -43,7 +43,7 @@ namespace ESECCrmi
 			}
 			catch (Exception ex)
 			{
-				GFILog.LogEntry(GFILogType.error, "Error serializing object to xml {0}: " + ex.Message, xmlPath);
+				GFILog.LogEntry(GFILogType.Error, "Error serializing object to xml {0}: " + ex.Message, xmlPath);
 				return -1;
 			}
 			finally
@@ -76,7 +76,7 @@ namespace ESECCrmi
 			}
 			catch (Exception ex)
 			{
-				GFILog.LogEntry(GFILogType.error, "Error deserializing object from xml {0}: " + ex.Message, xmlPath);
+				GFILog.LogEntry(GFILogType.Error, "Error deserializing object from xml {0}: " + ex.Message, xmlPath);
 				return null;
 			}
 			finally

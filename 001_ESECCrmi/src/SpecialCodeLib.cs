@@ -25,7 +25,7 @@ namespace ESECCrmi
 			try
 			{
 				doc = new XmlDocument();
-				doc.Load(General.Config.BrandingXml);
+				doc.Load(Config.BrandingXml);
 				nodeMain = doc.SelectSingleNode("brandingstrings");
 			}
 			catch (Exception e)

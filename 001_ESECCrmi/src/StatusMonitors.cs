@@ -455,7 +455,7 @@ namespace ESECCrmi
 		{
 			try
 			{
-				FileInfo fi = new FileInfo(General.Config.StatusMonitorXml);
+				FileInfo fi = new FileInfo(Config.StatusMonitorXml);
 				if (lastRead < fi.LastWriteTime.ToOADate())
 				{
 					Load();
@@ -472,7 +472,7 @@ namespace ESECCrmi
 		{
 			try
 			{
-				xmlDoc.Load(General.Config.StatusMonitorXml);
+				xmlDoc.Load(Config.StatusMonitorXml);
 				// The stamp is the time of loading, not the file time, so a write landing during
 				// the load may not be seen.
 				this.lastRead = DateTime.Now.ToOADate();
@@ -487,7 +487,7 @@ namespace ESECCrmi
 		{
 			try
 			{
-				xmlDoc.Save(General.Config.StatusMonitorXml);
+				xmlDoc.Save(Config.StatusMonitorXml);
 				
 				return true;
 

@@ -89,7 +89,7 @@ namespace ESECCrmi.DeviceData
 			}
 			catch (Exception ex)
 			{
-				GFILog.LogEntry(GFILogType.error, "Error in Devices constructor: " + ex.Message);
+				GFILog.LogEntry(GFILogType.Error, "Error in Devices constructor: " + ex.Message);
 			}
 		}
 		#endregion
@@ -551,7 +551,7 @@ namespace ESECCrmi.DeviceData
 			}
 			catch (Exception ex)
 			{
-				GFILog.LogEntry(GFILogType.error, "Unable to de-serialize xml file into DeviceAndVendorEntries: " + ex.Message);
+				GFILog.LogEntry(GFILogType.Error, "Unable to de-serialize xml file into DeviceAndVendorEntries: " + ex.Message);
 				Exception ex1 = new Exception("Error de-serializing xml", ex);
 				throw ex1; 
 			}
@@ -589,7 +589,7 @@ namespace ESECCrmi.DeviceData
 			}
 			catch (Exception ex)
 			{
-				GFILog.LogEntry(GFILogType.error, "Error while saving xml: " + ex.Message);
+				GFILog.LogEntry(GFILogType.Error, "Error while saving xml: " + ex.Message);
 			}
 		}
 		#endregion

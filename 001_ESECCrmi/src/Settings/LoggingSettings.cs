@@ -110,7 +110,7 @@ namespace ESECCrmi.Settings
             }
             catch (Exception ex)
             {
-                GfiLogging.GFILog.LogEntry(GfiLogging.GFILogType.Errors, "Unable to load xml: " + ex.Message);
+                GfiLogging.GFILog.LogEntry(GfiLogging.GFILogType.Error, "Unable to load xml: " + ex.Message);
             }
         }
 
@@ -127,7 +127,7 @@ namespace ESECCrmi.Settings
             }
             catch (Exception ex)
             {
-                GfiLogging.GFILog.LogEntry(GfiLogging.GFILogType.Errors, "Error saving xml: " + ex.Message);
+                GfiLogging.GFILog.LogEntry(GfiLogging.GFILogType.Error, "Error saving xml: " + ex.Message);
                 return false;
             }
         }

@@ -35,7 +35,7 @@ namespace ESECCrmi.Settings
 			}
 			catch (Exception ex)
 			{
-				GFILog.LogEntry(GFILogType.error, "Internal error occurred: " + ex.Message);
+				GFILog.LogEntry(GFILogType.Error, "Internal error occurred: " + ex.Message);
 			}
 		}
 		#endregion Constructors
@@ -373,7 +373,7 @@ namespace ESECCrmi.Settings
 			}
 			catch (Exception ex)
 			{
-				GFILog.LogEntry(GFILogType.error, "Error loading xml file: " + ex.Message);
+				GFILog.LogEntry(GFILogType.Error, "Error loading xml file: " + ex.Message);
 			}
 		}
 
@@ -391,7 +391,7 @@ namespace ESECCrmi.Settings
 			}
 			catch (Exception ex)
 			{
-				GFILog.LogEntry(GFILogType.error, "Error saving xml: " + ex.Message);
+				GFILog.LogEntry(GFILogType.Error, "Error saving xml: " + ex.Message);
 				return false;
 			}
 		}
