@@ -4,6 +4,7 @@ using System.Windows.Forms;
 using LandetroAppFramework.UI;
 using StatusGeneral.Properties;
 using StatusComm;
+using StatusComm.StatusMonitorComm;
 
 namespace StatusGeneral.Panels
 {
@@ -194,17 +195,17 @@ namespace StatusGeneral.Panels
          pnlLoading.Visible = false;
 
          if (values.ContainsKey("DevicesAllowed"))
-            lblDevicesAllowed.Text = StatusMonitorComm.FormatNumber(values["DevicesAllowed"]);
+            lblDevicesAllowed.Text = MonitorComm.FormatNumber(values["DevicesAllowed"]);
          else
             lblDevicesAllowed.Text = Resources.NA;
 
          if (values.ContainsKey("DevicesBlocked"))
-            lblDevicesBlocked.Text = StatusMonitorComm.FormatNumber(values["DevicesBlocked"]);
+            lblDevicesBlocked.Text = MonitorComm.FormatNumber(values["DevicesBlocked"]);
          else
             lblDevicesBlocked.Text = Resources.NA;
 
          if (values.ContainsKey("AgentsInstalled"))
-            lblAgentsInstalled.Text = StatusMonitorComm.FormatNumber(values["AgentsInstalled"]);
+            lblAgentsInstalled.Text = MonitorComm.FormatNumber(values["AgentsInstalled"]);
          else
             lblAgentsInstalled.Text = Resources.NA;
 
@@ -213,7 +214,7 @@ namespace StatusGeneral.Panels
             // Any non-zero count turns the number red and zero turns it green; the colour is reset
             // on every refresh so a count that drops back to zero clears the warning.
             lblAgentsNotUpdated.ForeColor = (values["AgentsNotUpdated"] != 0 ? System.Drawing.Color.Red : System.Drawing.Color.Green);
-            lblAgentsNotUpdated.Text = StatusMonitorComm.FormatNumber(values["AgentsNotUpdated"]);
+            lblAgentsNotUpdated.Text = MonitorComm.FormatNumber(values["AgentsNotUpdated"]);
          }
          else
          {
@@ -262,7 +263,7 @@ namespace StatusGeneral.Panels
       private void SetStatisticsHelper(ComputerStatisticsData computerStatistics, ConectivityPorts port, ref int totalAllowed, ref int totalBlocked)
       {
          var data = computerStatistics.GetPortStatisticData(port);
-         LandetroLogging.LANDETROLog.LogInfo("Port: {0} {1}", port.ToString(), data.ToString()); 
+         GfiLogging.GFILog.LogInfo("Port: {0} {1}", port.ToString(), data.ToString()); 
          totalAllowed += data.Allowed;
          totalBlocked += data.Blocked;
       }
