@@ -1,0 +1,141 @@
+using Security.Tests;
+using Xunit;
+
+namespace ESECCrmi.Tests
+{
+    public class ComputersTests
+    {
+        internal static Computer Pc(string guid, string name, string policy)
+        {
+            return new Computer { ComputerGuid = guid, ComputerName = name, PolicyGuid = policy };
+        }
+
+        [Fact]
+        public void C2_ComputersAreAddedFoundWalkedUpdatedAndRemoved()
+        {
+            TestData.Fresh();
+            Computers computers = new Computers();
+            computers.Begin();
+            Assert.Equal(1, computers.AddComputer(Pc("g1", "PC1", "polA")));
+            Assert.Equal(1, computers.AddComputer(Pc("g2", "PC2", "polB")));
+            Assert.Equal(1, computers.AddComputer(Pc("g3", "PC3", "polA")));
+            computers.Commit();
+
+            Computers read = new Computers();
+            Assert.Equal(3, read.GetComputerCount());
+            Assert.Equal("PC2", read.GetComputerByGuid("g2").ComputerName);
+            Assert.Equal("g3", read.GetComputerByName("pc3").ComputerGuid);
+            Assert.True(read.ComputerNameExists("Pc1"));
+            Assert.Equal("PC1", read.GetFirstComputer("polA").ComputerName);
+            Assert.Equal("PC3", read.GetNextComputer("polA").ComputerName);
+            Assert.Null(read.GetNextComputer("polA"));
+
+            read.Begin();
+            Computer changed = Pc("g2", "PC2", "polA");
+            changed.PendingDeployment = true;
+            changed.LastDeployment = 46000.25;
+            Assert.Equal(1, read.UpdateComputer(changed));
+            Assert.Equal(1, read.RemoveComputer("g1"));
+            read.Commit();
+
+            Computers after = new Computers();
+            Assert.Equal(2, after.GetComputerCount());
+            Assert.False(after.ComputerIdExists("g1"));
+            Computer pc2 = after.GetComputerByGuid("g2");
+            Assert.Equal("polA", pc2.PolicyGuid);
+            Assert.True(pc2.PendingDeployment);
+            Assert.Equal(46000.25, pc2.LastDeployment);
+        }
+
+        [Fact]
+        public void UnknownComputersAreRefused()
+        {
+            TestData.Fresh();
+            Computers computers = new Computers();
+            computers.AddComputer(Pc("g1", "PC1", "p"));
+            Assert.Equal(-2, computers.RemoveComputer("nope"));
+            Assert.Equal(-3, computers.UpdateComputer(Pc("nope", "NOPE", "p")));
+            Assert.False(computers.ComputerGuidChange("nope", Pc("g9", "PC9", "p")));
+            Assert.Null(computers.GetComputerByGuid("nope"));
+            Assert.Null(computers.GetComputerByName("NOPE"));
+            Assert.Null(computers.GetComputerAt(5));
+            Assert.Null(computers.GetFirstComputer("otherPolicy"));
+        }
+
+        [Fact]
+        public void UpdateFindsTheComputerByNameWhenItsGuidChanged()
+        {
+            TestData.Fresh();
+            Computers computers = new Computers();
+            computers.AddComputer(Pc("old", "PC1", "p"));
+            Assert.Equal(1, computers.UpdateComputer(Pc("new", "PC1", "q")));
+            Assert.False(computers.ComputerIdExists("old"));
+            Assert.Equal("q", computers.GetComputerByGuid("new").PolicyGuid);
+        }
+
+        [Fact]
+        public void CancelLeavesTheFileAndAMissingFileGivesNoComputers()
+        {
+            TestData.Fresh();
+            Computers computers = new Computers();
+            computers.Begin();
+            computers.AddComputer(Pc("g1", "PC1", "p"));
+            computers.Cancel();
+            Assert.Equal(0, new Computers().GetComputerCount());
+
+            Lay.Remove(Config.ComputersXml);
+            Computers none = new Computers();
+            Assert.Equal(-1, none.GetComputerCount());
+            Assert.Null(none.GetComputerByGuid("g1"));
+        }
+
+        [Fact]
+        public void C3_DetectedComputersAreKeptUntilRemoved()
+        {
+            TestData.Fresh();
+            DetectedComputers detected = new DetectedComputers();
+            Assert.Null(detected.GetFirstComputer());
+            detected.Begin();
+            Computer pc1 = Pc("d1", "PC1", "p");
+            pc1.LastDeployment = 46000.5;
+            pc1.DeploymentType = 2;
+            Assert.True(detected.AddComputer(pc1));
+            Assert.True(detected.AddComputer(Pc("d2", "PC2", "p")));
+            Assert.True(detected.AddComputer(Pc("d3", "PC3", "p")));
+            detected.Commit();
+
+            DetectedComputers read = new DetectedComputers();
+            Computer first = read.GetFirstComputer();
+            Assert.Equal("d1", first.ComputerGuid);
+            Assert.Equal(46000.5, first.LastDeployment);
+            Assert.Equal(2, first.DeploymentType);
+            Assert.Equal("PC2", read.GetNextComputer().ComputerName);
+            Assert.True(read.ComputerNameExists("PC3"));
+            read.Begin();
+            Assert.True(read.RemoveCurrentComputer());
+            Assert.True(read.RemoveComputerByGuid("d3"));
+            Assert.False(read.RemoveComputerByGuid("d3"));
+            read.Commit();
+
+            DetectedComputers after = new DetectedComputers();
+            Assert.Equal("d1", after.GetFirstComputer().ComputerGuid);
+            Assert.Null(after.GetNextComputer());
+        }
+
+        [Fact]
+        public void RemoveAllDetectedComputersKeepsTheVersion()
+        {
+            TestData.Fresh();
+            DetectedComputers detected = new DetectedComputers();
+            detected.Begin();
+            detected.AddComputer(Pc("d1", "PC1", "p"));
+            Assert.True(detected.RemoveAllComputers());
+            Assert.True(detected.AddComputer(Pc("d2", "PC2", "p")));
+            detected.Commit();
+
+            Assert.Contains("Version=\"4.0\"", Lay.Read(Config.DetectedComputersXml));
+            Assert.False(new DetectedComputers().ComputerGuidExists("d1"));
+            Assert.True(new DetectedComputers().ComputerGuidExists("d2"));
+        }
+    }
+}

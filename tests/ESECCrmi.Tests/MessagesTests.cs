@@ -1,0 +1,104 @@
+using ESECCrmi.NotifyMsgs;
+using OpCommon;
+using Security.Tests;
+using Xunit;
+
+namespace ESECCrmi.Tests
+{
+    public class MessagesTests
+    {
+        [Fact]
+        public void C8_NotifyMessagesAreQueuedReadAndDeleted()
+        {
+            TestData.Fresh();
+            NotifyMsgs.NotifyMsgs msgs = new NotifyMsgs.NotifyMsgs();
+            Assert.Null(msgs.GetFirstMsg().MessageId);
+            ErrorMessage warning = new ErrorMessage("Agent", MessageType.Warning, "m1", "PC1;USB");
+            msgs.AddNewMessage(warning);
+            msgs.AddNewMessage(new ErrorMessage("Agent", MessageType.Error, "m2"));
+
+            NotifyMsgs.NotifyMsgs read = new NotifyMsgs.NotifyMsgs();
+            ErrorMessage first = read.GetFirstMsg();
+            Assert.Equal("m1", first.MessageId);
+            Assert.Equal(MessageType.Warning, first.MessageType);
+            Assert.Equal("Agent", first.ModuleName);
+            Assert.Equal("PC1;USB", first.Parameters);
+            Assert.Equal(warning.TimeStamp, first.TimeStamp, 6);
+            Assert.Equal(MessageType.Error, read.GetNextMsg().MessageType);
+            Assert.Null(read.GetNextMsg().MessageId);
+
+            read.GetFirstMsg();
+            read.DeleteMessage();
+            Assert.Equal("m2", new NotifyMsgs.NotifyMsgs().GetFirstMsg().MessageId);
+            read.DeleteAllMessages();
+            Assert.Null(new NotifyMsgs.NotifyMsgs().GetFirstMsg().MessageId);
+        }
+
+        [Fact]
+        public void C9_PendingAlertsKeepMessagesPerUserAndEvents()
+        {
+            TestData.Fresh();
+            PendingAlerts alerts = new PendingAlerts();
+            Assert.Equal("", alerts.GetFirstUserNode());
+            Assert.Equal(1, alerts.AddUser("alice"));
+            Assert.Equal(1, alerts.AddMessage("alice", "m1"));
+            Assert.Equal(1, alerts.AddEvent("e1"));
+            Assert.Equal(1, alerts.GoToEventNode("e1"));
+            Assert.Equal(1, alerts.SetEventProperty("computer", "PC1"));
+            Assert.Equal(1, alerts.Save());
+
+            PendingAlerts read = new PendingAlerts();
+            Assert.Equal("alice", read.GetFirstUserNode());
+            Assert.Equal(new[] { "m1" }, read.GetUserMessageIDs());
+            Assert.Equal(1, read.GetFirstEventNode());
+            Assert.Equal("PC1", read.GetEventProperty("computer"));
+            Assert.Equal(1, read.RemoveMessage("alice", "m1"));
+            Assert.Null(read.GetUserMessageIDs());
+            Assert.Equal(1, read.RemoveEvent("e1"));
+            Assert.Equal(1, read.RemoveUser("alice"));
+            Assert.Equal(0, new PendingAlerts().UsersCount);
+        }
+
+        [Fact]
+        public void PendingAlertsTellUnknownsAndDuplicatesApart()
+        {
+            TestData.Fresh();
+            PendingAlerts alerts = new PendingAlerts();
+            alerts.AddUser("alice");
+            Assert.Equal(0, alerts.AddUser("alice"));
+            Assert.Equal(-1, alerts.AddMessage("bob", "m1"));
+            alerts.AddMessage("alice", "m1");
+            Assert.Equal(-2, alerts.AddMessage("alice", "m1"));
+            Assert.Equal(-2, alerts.RemoveMessage("alice", "m9"));
+            Assert.Equal(-1, alerts.RemoveMessage("bob", "m1"));
+            Assert.Equal(-1, alerts.GoToUserNode("bob"));
+            Assert.Equal(-1, alerts.RemoveUser("bob"));
+            alerts.AddEvent("e1");
+            Assert.Equal(0, alerts.AddEvent("e1"));
+            Assert.Equal(-1, alerts.GoToEventNode("e9"));
+            Assert.Equal(1, alerts.GoToEventNode("e1"));
+            Assert.Null(alerts.GetEventProperty("missing"));
+        }
+
+        [Fact]
+        public void C10_AgentLogsAreKeptOnDisk()
+        {
+            TestData.Fresh();
+            DatabaseLogs logs = new DatabaseLogs();
+            Assert.Null(logs.GetFirstAgentLog());
+            Assert.False(logs.RemoveAgentLog());
+            Assert.True(logs.AddAgentLog(new AgentLogsEntry()));
+            Assert.True(logs.AddAgentLog(new AgentLogsEntry()));
+            logs.Save();
+
+            DatabaseLogs read = new DatabaseLogs();
+            Assert.NotNull(read.GetFirstAgentLog());
+            Assert.True(read.RemoveAgentLog());
+            read.Save();
+
+            DatabaseLogs after = new DatabaseLogs();
+            Assert.NotNull(after.GetFirstAgentLog());
+            Assert.Null(after.GetNextAgentLog());
+        }
+    }
+}
