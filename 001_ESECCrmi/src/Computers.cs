@@ -164,9 +164,6 @@ namespace ESECCrmi {
 						return false;
 					}
 					
-					/// only one will be modified the true instance of the object
-					currComputer = newComputer;
-					
 					/// determine which hash table contains the refrence to this object 
 					/// this will be guid belonging to the referenced object
 					/// we have to remove the refrence to the old object based on the old guid even if the user
@@ -187,7 +184,10 @@ namespace ESECCrmi {
 						return false;
 					}
 
-					/// the object refrenced in the specified new computer inf will be the newly refrenced object....
+					/// the new computer takes the stored one's place, in the list and in both hash tables
+					m_compNames.Remove(currComputer.ComputerName.ToLower());
+					m_compNames.Add(newComputer.ComputerName.ToLower(), newComputer);
+					m_computers[m_computers.IndexOf(currComputer)] = newComputer;
 					m_compGuids.Add(newComputer.ComputerGuid, newComputer);
 				}
 
@@ -481,6 +481,13 @@ namespace ESECCrmi {
 			{
 				lock(listLockObject)
 				{
+					// a computer whose guid or name is taken is refused and does not join the list
+					if (hashtablesFilled && (m_compGuids.ContainsKey(newComputer.ComputerGuid) || m_compNames.ContainsKey(newComputer.ComputerName.ToLower())))
+					{
+						GFILog.LogError("Computer with guid={0}, name={1} already exists, not added.", newComputer.ComputerGuid, newComputer.ComputerName);
+						return -1;
+					}
+
 					m_computers.Add(newComputer);
 					
 					// if hash tables were filled, we are in runtime, also add it to the hash list
@@ -566,19 +573,20 @@ namespace ESECCrmi {
 					}
 
 					// Dictionary keys are changed before the fields are copied below, because the
-					// old keys are read from currComp.
+					// old keys are read from currComp. The new keys point at currComp, the stored
+					// computer the list holds, as in AddComputer.
 					if (currComp.ComputerName != computer.ComputerName && hashtablesFilled)
 					{
 						// then we have to change the key...
 						m_compNames.Remove(currComp.ComputerName.ToLower());
-						m_compNames.Add(computer.ComputerName.ToLower(), computer);
+						m_compNames.Add(computer.ComputerName.ToLower(), currComp);
 					}
 
 					if (currComp.ComputerGuid != computer.ComputerGuid && hashtablesFilled)
 					{
 						// change the key....
 						m_compGuids.Remove(currComp.ComputerGuid);
-						m_compGuids.Add(computer.ComputerGuid, computer);
+						m_compGuids.Add(computer.ComputerGuid, currComp);
 					}
 
 					// Fields are copied into the existing instance, so the object in m_computers

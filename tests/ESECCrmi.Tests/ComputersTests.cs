@@ -90,6 +90,59 @@ namespace ESECCrmi.Tests
         }
 
         [Fact]
+        public void AfterANewNameOrGuidTheComputerFoundIsTheStoredOne()
+        {
+            TestData.Fresh();
+            Computers computers = new Computers();
+            computers.Begin();
+            computers.AddComputer(Pc("g1", "PC1", "p"));
+            computers.UpdateComputer(Pc("g1", "PC1-new", "p"));
+            computers.UpdateComputer(Pc("g2", "PC1-new", "p"));
+            Computer stored = computers.GetComputerAt(0);
+            Assert.Same(stored, computers.GetComputerByName("PC1-new"));
+            Assert.Same(stored, computers.GetComputerByGuid("g2"));
+            computers.GetComputerByName("PC1-new").PendingDeployment = true;
+            computers.Commit();
+            Assert.True(new Computers().GetComputerByGuid("g2").PendingDeployment);
+        }
+
+        [Fact]
+        public void AGuidChangePutsTheNewComputerInTheStoredOnesPlace()
+        {
+            TestData.Fresh();
+            Computers computers = new Computers();
+            computers.Begin();
+            computers.AddComputer(Pc("g1", "PC1", "p"));
+            computers.AddComputer(Pc("g2", "PC2", "p"));
+            Computer renewed = Pc("g9", "PC1", "p");
+            Assert.True(computers.ComputerGuidChange("g1", renewed));
+            Assert.Same(renewed, computers.GetComputerAt(0));
+            Assert.Same(renewed, computers.GetComputerByGuid("g9"));
+            Assert.Same(renewed, computers.GetComputerByName("pc1"));
+            computers.Commit();
+
+            Computers read = new Computers();
+            Assert.Equal(2, read.GetComputerCount());
+            Assert.Equal("g9", read.GetComputerByName("PC1").ComputerGuid);
+            Assert.False(read.ComputerIdExists("g1"));
+        }
+
+        [Fact]
+        public void ARefusedDuplicateComputerDoesNotStay()
+        {
+            TestData.Fresh();
+            Computers computers = new Computers();
+            computers.Begin();
+            computers.AddComputer(Pc("g1", "PC1", "p"));
+            Assert.Equal(-1, computers.AddComputer(Pc("g1", "PC2", "p")));
+            Assert.Equal(-1, computers.AddComputer(Pc("g2", "pc1", "p")));
+            Assert.Equal(1, computers.GetComputerCount());
+            Assert.False(computers.ComputerIdExists("g2"));
+            computers.Commit();
+            Assert.Equal(1, new Computers().GetComputerCount());
+        }
+
+        [Fact]
         public void C3_DetectedComputersAreKeptUntilRemoved()
         {
             TestData.Fresh();

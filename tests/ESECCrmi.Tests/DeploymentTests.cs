@@ -43,6 +43,24 @@ namespace ESECCrmi.Tests
         }
 
         [Fact]
+        public void DeleteEntryDeletesTheEntryTheCursorIsOn()
+        {
+            TestData.Fresh();
+            Deployment history = new Deployment();
+            history.InsertEntry(Entry("PC1", DeploymentType.Install));
+            history.InsertEntry(Entry("PC2", DeploymentType.Install));
+            history.InsertEntry(Entry("PC3", DeploymentType.Install));
+            Assert.Equal("PC1", history.GetFirstDeployment().Computer);
+            history.DeleteEntry();
+            Assert.Equal("PC2", history.GetNextDeployment().Computer);
+            history.DeleteEntry();
+
+            Deployment read = new Deployment();
+            Assert.Equal(1, read.DeploymentCount());
+            Assert.Equal("PC3", read.GetFirstDeployment().Computer);
+        }
+
+        [Fact]
         public void DeleteFirstNEntriesIsClampedAndIgnoresZero()
         {
             TestData.Fresh();

@@ -204,6 +204,19 @@ namespace ESECCrmi.Tests
         }
 
         [Fact]
+        public void RemoveAllUsersRemovesOnlyTheGroupsUsers()
+        {
+            TestData.Fresh();
+            Lay.File(Config.GroupsXml, "<ESECConfiguration Version=\"4.0\"><Groups><Group id=\"g1\" name=\"Admins\" nameString=\"admins\">" +
+                "Administrators<User id=\"u1\" /><User id=\"u2\" /></Group></Groups></ESECConfiguration>");
+            Groups groups = new Groups();
+            Assert.True(groups.MoveToGroup("g1", false));
+            Assert.True(groups.RemoveAllUsers());
+            Assert.Equal(0, groups.UserNodesCount());
+            Assert.Equal("Administrators", groups.GetGroupProperty(null));
+        }
+
+        [Fact]
         public void GroupsRefuseDuplicateAndUnknownMembers()
         {
             TestData.Fresh();

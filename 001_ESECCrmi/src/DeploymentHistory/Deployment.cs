@@ -407,6 +407,9 @@ namespace ESECCrmi.DeploymentHistory
                     // The index counts only Deployment nodes, in the order set by the last
                     // GetFirstDeployment/GetNextDeployment walk.
                     nodeslist[m_deploymentIndex].ParentNode.RemoveChild(nodeslist[m_deploymentIndex]);
+                    // The entry leaves the list too, so the list and the nodes stay in step; the
+                    // cursor steps back, so GetNextDeployment gives the entry that followed it.
+                    m_deploymentsList.RemoveAt(m_deploymentIndex--);
 
                     m_xmlDoc.Save(Config.DeploymentXml);
                 }

@@ -448,15 +448,15 @@ namespace ESECCrmi.Settings
     {
       try
       {
-        // Counts only User children but always removes the first child node, so any other child
-        // nodes of the group are removed in their place.
+        // Counts the User children and removes them one by one; other child nodes of the group
+        // stay.
         int nGroupNodes = UserNodesCount();
 
         for (int i = 0; i < nGroupNodes; i++)
         {
 
-          // Index 0 each time because removing a node shifts the rest forward.
-          XmlNode node = m_groupNodeList[m_indexOfGroupNodes].ChildNodes[0];
+          // The first User each time because removing a node shifts the rest forward.
+          XmlNode node = m_groupNodeList[m_indexOfGroupNodes].SelectSingleNode("User");
           if (node != null)
             node.ParentNode.RemoveChild(node);
         }
