@@ -1,6 +1,7 @@
 using System;
 
 using ESECCrmi;
+using DeploymentHistory = ESECCrmi.DeploymentHistory;
 
 namespace StatusAgents
 {

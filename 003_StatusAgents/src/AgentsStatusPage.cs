@@ -11,7 +11,7 @@ using LandetroAppFramework.UI;
 using CommonUtils;
 using StatusComm.StatusMonitorComm;
 using StatusAgents.Panels;
-using LandetroLogging;
+using GfiLogging;
 using ESECCrmi;
 
 namespace StatusAgents
@@ -81,7 +81,7 @@ namespace StatusAgents
             }
             else if (protocolName == "RefreshComputersEvent")
             {
-                LANDETROLog.LogInfo("Refresh computers event received!");
+                GFILog.LogInfo("Refresh computers event received!");
                 this.Invoke(new RefreshStatusDelegate(StartRefresh));
             }
         }
@@ -106,7 +106,7 @@ namespace StatusAgents
             this.UpdateAgentsList();
             if (updatePanel)
             {
-                LANDETROLog.LogInfo("Update agents list...");
+                GFILog.LogInfo("Update agents list...");
                 this.agentsStatusPanel.AgentsStatus = this.agentsStatus;
                 // The panel is given the list before the UI refresh is invoked. RunWorkerCompleted
                 // then refreshes the panel a second time.
@@ -121,7 +121,7 @@ namespace StatusAgents
         /// </summary>
         private void UpdateAgentsList()
         {
-            LANDETROLog.LogInfo(">>");
+            GFILog.LogInfo(">>");
 
             try
             {
@@ -164,7 +164,7 @@ namespace StatusAgents
                     else
                         agentStatus.LastBeep = DateTime.MinValue;
 
-                    LANDETROLog.LogInfo("Last beep for computer {0} is {1}", computer.ComputerName, agentStatus.LastBeep);
+                    GFILog.LogInfo("Last beep for computer {0} is {1}", computer.ComputerName, agentStatus.LastBeep);
 
                     computer = this.crmiComputers.GetComputerAt(i);
                     i++;
@@ -177,9 +177,9 @@ namespace StatusAgents
             }
             catch (Exception ex)
             {
-                LANDETROLog.LogError(ex.Message);
+                GFILog.LogError(ex.Message);
             }
-            LANDETROLog.LogInfo("<<");
+            GFILog.LogInfo("<<");
         }
 
         private void UpdateAgentStatus(ref AgentStatus status, Computer computer)
@@ -250,7 +250,7 @@ namespace StatusAgents
             }
             catch (Exception ex)
             {
-                LANDETROLog.LogError(ex.Message);
+                GFILog.LogError(ex.Message);
             }
         }
 
@@ -262,16 +262,16 @@ namespace StatusAgents
             }
             catch (Exception ex)
             {
-                LANDETROLog.LogError(ex.Message);
+                GFILog.LogError(ex.Message);
             }
         }
 
         private void RefreshAgentsStatus()
         {
-            LANDETROLog.LogInfo(">>");
+            GFILog.LogInfo(">>");
             this.agentsStatusPanel.AgentsStatus = this.agentsStatus;
             this.agentsStatusPanel.RefreshData();
-            LANDETROLog.LogInfo("<<");
+            GFILog.LogInfo("<<");
         }
 
         private void agentsStatusPanel_ScheduleAgentsDeployment(List<string> computersList)

@@ -8,7 +8,7 @@ using System.Threading;
 
 using Deployment;
 using ESECCrmi.DeploymentHistory;
-using LandetroLogging;
+using GfiLogging;
 
 namespace StatusAgents
 {
@@ -129,7 +129,7 @@ namespace StatusAgents
 
         private void bgworkerCollectLogs_DoWork(object sender, DoWorkEventArgs e)
         {
-            LANDETROLog.LogInfo(">> Start collection logs...");
+            GFILog.LogInfo(">> Start collection logs...");
             try
             {
                 Thread.CurrentThread.CurrentUICulture = (CultureInfo)this.mainCultureInfo.Clone();
@@ -142,9 +142,9 @@ namespace StatusAgents
             }
             catch (Exception ex)
             {
-                LANDETROLog.LogError(ex.Message);
+                GFILog.LogError(ex.Message);
             }
-            LANDETROLog.LogInfo("<<");
+            GFILog.LogInfo("<<");
         }
 
         /// <summary>

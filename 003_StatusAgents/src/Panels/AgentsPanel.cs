@@ -4,8 +4,9 @@ using System.ComponentModel;
 using System.Windows.Forms;
 
 using ESECCrmi;
-using GfiAppFramework.UI;
-using GfiAppFramework.UI.ToolStrips;
+using DeploymentHistory = ESECCrmi.DeploymentHistory;
+using LandetroAppFramework.UI;
+using LandetroAppFramework.UI.ToolStrips;
 using GfiLogging;
 using CommonUtils;
 
