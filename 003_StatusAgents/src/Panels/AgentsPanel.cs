@@ -28,9 +28,9 @@ namespace StatusAgents.Panels
     private int sortColumn = -1;
     private bool sortAscending = true;
     /// <summary>
-    /// OLE Automation date zero, used as the "no message received" marker for LastBeep.
+    /// DateTime.MinValue, the page's "no message received" marker for LastBeep.
     /// </summary>
-    private DateTime nullTime = DateTime.FromOADate(0d);
+    private DateTime nullTime = DateTime.MinValue;
 
     public AgentsPanel()
     {

@@ -34,6 +34,7 @@ namespace StatusComm.StatusMonitorComm
         private static IpcChannel channel;
         private static TransferClass transfer;
         private static string consoleUrl;
+        private static bool registered;
         private static CommunicationDelegate communicationDataReceived;
 
         private static readonly Dictionary<AppFramework, object> crmiLocks = new Dictionary<AppFramework, object>();
@@ -90,8 +91,25 @@ namespace StatusComm.StatusMonitorComm
                 RemotingServices.Marshal(transfer, ConsoleObjectName);
                 consoleUrl = "ipc://" + portName + "/" + ConsoleObjectName;
 
-                if (SendToService("UIStart", consoleUrl))
-                    Application.ApplicationExit += delegate { SendToService("UIStop", consoleUrl); };
+                registered = SendToService("UIStart", consoleUrl);
+                Application.ApplicationExit += delegate { CloseLink(); };
+                AppDomain.CurrentDomain.ProcessExit += delegate { CloseLink(); };
+            }
+        }
+
+        /// <summary>Tells the plug-in this console leaves (UIStop) and closes the port.</summary>
+        private static void CloseLink()
+        {
+            lock (linkLock)
+            {
+                if (channel == null)
+                    return;
+                if (registered)
+                    SendToService("UIStop", consoleUrl);
+                RemotingServices.Disconnect(transfer);
+                ChannelServices.UnregisterChannel(channel);
+                channel = null;
+                registered = false;
             }
         }
 
@@ -142,20 +160,11 @@ namespace StatusComm.StatusMonitorComm
             object crmiLock;
             lock (crmiLocks)
                 crmiLock = crmiLocks[framework];
-            try
+            lock (crmiLock)
             {
-                lock (crmiLock)
-                {
-                    // The constructor only logs a failed read; Reload throws when nothing was read.
-                    Computers computers = new Computers();
-                    computers.Reload();
-                    return computers;
-                }
-            }
-            catch (Exception ex)
-            {
-                GFILog.LogError("Unable to read the computers: {0}", ex.Message);
-                return null;
+                // A file that can't be read is only logged and leaves no list: the count is -1.
+                Computers computers = new Computers();
+                return computers.GetComputerCount() < 0 ? null : computers;
             }
         }
 
