@@ -12,6 +12,7 @@ using Xunit;
 namespace StatusAgents.Tests
 {
     /// <summary>A1-A4: the agents page as stubs/Console hosts it, on fresh data.</summary>
+    [Collection("Console")]
     public class AgentsPageJobTests
     {
         [Fact]

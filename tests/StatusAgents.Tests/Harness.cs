@@ -21,6 +21,23 @@ using Xunit;
 
 namespace StatusAgents.Tests
 {
+    /// <summary>Every test class shares one process-wide UI thread and IPC link.</summary>
+    [CollectionDefinition("Console")]
+    public class ConsoleCollection : ICollectionFixture<IpcCleanup>
+    {
+    }
+
+    /// <summary>Closes the test's IPC ports at the end, which removes their socket files.</summary>
+    public sealed class IpcCleanup : IDisposable
+    {
+        public void Dispose()
+        {
+            foreach (IChannel channel in ChannelServices.RegisteredChannels)
+                if (channel is IpcChannel)
+                    ChannelServices.UnregisterChannel(channel);
+        }
+    }
+
     /// <summary>One UI thread with a message loop for every test; tests run on it through Do/Get.</summary>
     internal static class Ui
     {
