@@ -4,8 +4,9 @@ using System.ComponentModel;
 using System.Windows.Forms;
 
 using ESECCrmi;
-using GfiAppFramework.UI;
-using GfiAppFramework.UI.ToolStrips;
+using DeploymentHistory = ESECCrmi.DeploymentHistory;
+using LandetroAppFramework.UI;
+using LandetroAppFramework.UI.ToolStrips;
 using GfiLogging;
 using CommonUtils;
 
@@ -27,9 +28,9 @@ namespace StatusAgents.Panels
     private int sortColumn = -1;
     private bool sortAscending = true;
     /// <summary>
-    /// OLE Automation date zero, used as the "no message received" marker for LastBeep.
+    /// DateTime.MinValue, the page's "no message received" marker for LastBeep.
     /// </summary>
-    private DateTime nullTime = DateTime.FromOADate(0d);
+    private DateTime nullTime = DateTime.MinValue;
 
     public AgentsPanel()
     {
