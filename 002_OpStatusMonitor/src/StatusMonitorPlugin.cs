@@ -8,7 +8,7 @@ using System.Threading;
 using OpCommon;
 using ESECCrmi;
 using DeploymentComm;
-using LandetroLogging;
+using GfiLogging;
 using Remote;
 using System.Runtime.Remoting;
 using System.Runtime.Remoting.Channels;
@@ -42,7 +42,7 @@ namespace OpStatusMonitor
         {
             base.Initialize(serviceProvider, usedProtocols);
 
-            LANDETROLog.LogInfo("Status monitor plugin Initialization...");
+            GFILog.LogInfo("Status monitor plugin Initialization...");
 
             usedProtocols.Add("InsertAgentLogs");
             usedProtocols.Add("AgentStatus");
@@ -81,7 +81,7 @@ namespace OpStatusMonitor
                             string cmp2 = ps.GetNodeProperty("guid").Replace("-", "").ToLower();
                             if (cmp1 != cmp2)
                             {
-                                LANDETROLog.LogInfo("Correcting policy guid in xml: {0}", cmp1 + ".xml");
+                                GFILog.LogInfo("Correcting policy guid in xml: {0}", cmp1 + ".xml");
                                 ps.SetNodeProperty("guid", g);
                                 ps.Save();
 
@@ -91,7 +91,7 @@ namespace OpStatusMonitor
                                 bool upd = false;
                                 while (c1 != null)
                                 {
-                                    if (c1.PolicyGuid != g)
+                                    if (c1.PolicyGuid != g && ("" + c1.PolicyGuid).Replace("-", "").ToLower() == cmp1)
                                     {
                                         c1.PolicyGuid = g;
                                         com.UpdateComputer(c1);
@@ -118,12 +118,12 @@ namespace OpStatusMonitor
         {
             try
             {
-                LANDETROLog.LogInfo("ProcessData received!");
+                GFILog.LogInfo("ProcessData received!");
 
                 switch (protocolName)
                 {
                     case "InsertAgentLogs":
-                    LANDETROLog.LogEntry(LANDETROLogType.Information, "Agent log event.");
+                    GFILog.LogEntry(GFILogType.Information, "Agent log event.");
 
                     List<AgentLogsEntry> agentLogsEntryCollection = (List<AgentLogsEntry>)protocol;
                     NotifyAllUIs(protocolName, agentLogsEntryCollection);
@@ -131,21 +131,21 @@ namespace OpStatusMonitor
                     break;
                     case "AgentStatus":
                        {
-                        LANDETROLog.LogEntry(LANDETROLogType.Information, "Agent status event.");
+                        GFILog.LogEntry(GFILogType.Information, "Agent status event.");
                         List<AgentStatusEntry> agentStatus = (List<AgentStatusEntry>)protocol;
                         NotifyAllUIs(protocolName, agentStatus);
 
                         break;
                        }
                     case "BeeperEvent":
-                         LANDETROLog.LogEntry(LANDETROLogType.Information, "Beeper event.");
+                         GFILog.LogEntry(GFILogType.Information, "Beeper event.");
                          BeeperData beeperObj = (BeeperData)protocol;
 
 
                          beeperObj.LastUpdateTime = DateTime.Now.ToOADate();
 
-                         LANDETROLog.LogInfo("ComputerGuid={0}, compname={1}", beeperObj.ComputerGUID, beeperObj.ComputerName);
-                         LANDETROLog.LogInfo("lastupdate={0}, policychk={1}, policyguid={2}", beeperObj.LastUpdateTime, beeperObj.PolicyCheckSum, beeperObj.PolicyGUID);
+                         GFILog.LogInfo("ComputerGuid={0}, compname={1}", beeperObj.ComputerGUID, beeperObj.ComputerName);
+                         GFILog.LogInfo("lastupdate={0}, policychk={1}, policyguid={2}", beeperObj.LastUpdateTime, beeperObj.PolicyCheckSum, beeperObj.PolicyGUID);
 
                          //Check if agent has last sent a beep in less than BeepVerifySeconds seconds, in that case discard this beep
                          ESECCrmi.Beeping beeping = new ESECCrmi.Beeping();
@@ -159,7 +159,7 @@ namespace OpStatusMonitor
                              {
                                  if (dt.AddSeconds(BeepVerifySeconds) > DateTime.Now)
                                  {
-                                     LANDETROLog.LogInfo("Last beep from this computer was received less than {0} seconds ago! Beep will be ignored!", BeepVerifySeconds);
+                                     GFILog.LogInfo("Last beep from this computer was received less than {0} seconds ago! Beep will be ignored!", BeepVerifySeconds);
                                      return null;
                                  }
                              }
@@ -170,7 +170,7 @@ namespace OpStatusMonitor
 
                          break;
                     case "DeploymentEvent":
-                         LANDETROLog.LogEntry(LANDETROLogType.Information, "Deployment event.");
+                         GFILog.LogEntry(GFILogType.Information, "Deployment event.");
                          DeploymentStatusArgs deploymentStatusArgs = (DeploymentStatusArgs)protocol;
                          NotifyAllUIs(protocolName, deploymentStatusArgs);
                          break;
@@ -178,21 +178,21 @@ namespace OpStatusMonitor
                     case "AddComputerEvent":
                     case "UpdateComputerEvent":
                     case "DeleteComputerEvent":
-                        LANDETROLog.LogEntry(LANDETROLogType.Information, protocolName);
+                        GFILog.LogEntry(GFILogType.Information, protocolName);
                         NotifyAllUIs(protocolName, protocol);
                         break;
                     case "InvalidLicense":
-                         LANDETROLog.LogEntry(LANDETROLogType.Information, "Invalid license event.");
+                         GFILog.LogEntry(GFILogType.Information, "Invalid license event.");
                          InvalidLicense invLicense = (InvalidLicense)protocol;
                          this.beeperHandler.AddInvalidLicenseNotification(invLicense.ComputerGuid);
                         break;
                     case "ComputerDeployedEvent":
-                         LANDETROLog.LogEntry(LANDETROLogType.Information, "Computer deploy event.");
+                         GFILog.LogEntry(GFILogType.Information, "Computer deploy event.");
                          // OpDeploy has finished the deployment to a certain computer
                          Computer computer = (Computer)protocol;
                          this.beeperHandler.RemoveComputerFromBeeps(computer.ComputerGuid);
 
-                         LANDETROLog.LogEntry(LANDETROLogType.Information, "Computer deploy event on: {0}", computer.ComputerName);
+                         GFILog.LogEntry(GFILogType.Information, "Computer deploy event on: {0}", computer.ComputerName);
 
                          beeping = new ESECCrmi.Beeping();
                          beeping.Begin();
@@ -207,24 +207,24 @@ namespace OpStatusMonitor
 
                          NotifyAllUIs("UpdateComputerEvent", computer);
 
-                         LANDETROLog.LogEntry(LANDETROLogType.Information, "Computer '{0}' has been updated as deployment complete.", computer.ComputerName);
+                         GFILog.LogEntry(GFILogType.Information, "Computer '{0}' has been updated as deployment complete.", computer.ComputerName);
 
                          break;
                     default:
-                        LANDETROLog.LogEntry(LANDETROLogType.Error, "Unknown protocol name: {0}", protocolName);
+                        GFILog.LogEntry(GFILogType.Error, "Unknown protocol name: {0}", protocolName);
                         break;
                 }
             }
-            catch (Exception e) { LANDETROLog.LogEntry(LANDETROLogType.Error, "Unknown exception in ProcessData: {0}", e.Message); }
+            catch (Exception e) { GFILog.LogEntry(GFILogType.Error, "Unknown exception in ProcessData: {0}", e.Message); }
             return null;
         }
 
         public override void Uninitialize()
         {
             base.Uninitialize();
-            LANDETROLog.LogEntry(LANDETROLogType.Information, ">> Uninitialize OpStatusMonitor.");
+            GFILog.LogEntry(GFILogType.Information, ">> Uninitialize OpStatusMonitor.");
             StopListen();
-            LANDETROLog.LogEntry(LANDETROLogType.Information, ">> OPStatusMonitor uninitialized.");
+            GFILog.LogEntry(GFILogType.Information, ">> OPStatusMonitor uninitialized.");
         }
 
         #region Listen methods
@@ -260,11 +260,11 @@ namespace OpStatusMonitor
                 op_Service = RemotingServices.Marshal(op_Transfer, "ESEC4StatusMonitorOperationalRemotingService");
 
                 op_Transfer.eventServerCall += new TransferClass.delegateServerCall(this.OnUIEvent);
-                LANDETROLog.LogInfo("SM OP listening...");
+                GFILog.LogInfo("SM OP listening...");
             }
             catch (Exception err)
             {
-                LANDETROLog.LogEntry(LANDETROLogType.Information, "Error why trying to start listening on StatusMonitor OP: {0}", err.Message);
+                GFILog.LogEntry(GFILogType.Information, "Error why trying to start listening on StatusMonitor OP: {0}", err.Message);
             }
         }
         //METHOD: StopListen
@@ -284,7 +284,7 @@ namespace OpStatusMonitor
             }
             catch (Exception err)
             {
-                LANDETROLog.LogEntry(LANDETROLogType.Information, "Error why stopping listening on StatusMonitor OP: {0}", err.Message);
+                GFILog.LogEntry(GFILogType.Information, "Error why stopping listening on StatusMonitor OP: {0}", err.Message);
             }
 
         }
@@ -298,14 +298,14 @@ namespace OpStatusMonitor
                 {
                     case "UIStart":
                         {
-                            LANDETROLog.LogInfo("UI Started.");
+                            GFILog.LogInfo("UI Started.");
                             AddUIToList((String) sm_Action.data);
                             SendData("UIStart");
                             break;
                         }
                     case "UIStop":
                         {
-                            LANDETROLog.LogInfo("UI Stopped.");
+                            GFILog.LogInfo("UI Stopped.");
                             RemoveUIFromList((String) sm_Action.data);
                             SendData("UIStop");
 
@@ -313,18 +313,18 @@ namespace OpStatusMonitor
                         }
                     case "UIInitialized":
                         {
-                            LANDETROLog.LogInfo("UI Initialized.");
+                            GFILog.LogInfo("UI Initialized.");
                             SendData("UIStart");
                             break;
                         }
                     default:
                         {
-                            LANDETROLog.LogError("Unknown protocol found: {0}", sm_Action.protocolName);
+                            GFILog.LogError("Unknown protocol found: {0}", sm_Action.protocolName);
                             break;
                         }
                 }
             }
-            catch (Exception err) { LANDETROLog.LogError("Unknown exception: {0}", err.Message); }
+            catch (Exception err) { GFILog.LogError("Unknown exception: {0}", err.Message); }
 
         }
 
@@ -337,7 +337,7 @@ namespace OpStatusMonitor
             {
                 if (locked = Monitor.TryEnter(activeUiListSynchrObj, 10000))
                 {
-                    LANDETROLog.LogInfo("Active UI count = {0}", activeUIList.Count);
+                    GFILog.LogInfo("Active UI count = {0}", activeUIList.Count);
 
                     if (activeUIList.Count > 0)
                     {
@@ -351,11 +351,11 @@ namespace OpStatusMonitor
                             {
                                 ui_Transfer = (TransferClass)Activator.GetObject(typeof(TransferClass), uu);
                                 ui_Transfer.CallServer(action);
-                                LANDETROLog.LogInfo("Notification sent to UI: {0}", uu);
+                                GFILog.LogInfo("Notification sent to UI: {0}", uu);
                             }
                             catch (RemotingException err)
                             {
-                                LANDETROLog.LogError("Error communicating with UI: {0}. Removing UI instance {1} from active UI list.", err.Message, uu);
+                                GFILog.LogError("Error communicating with UI: {0}. Removing UI instance {1} from active UI list.", err.Message, uu);
                                 
                                 //Schedule for removal
                                 try
@@ -373,12 +373,12 @@ namespace OpStatusMonitor
                 }
                 else
                 {
-                    LANDETROLog.LogWarning("Unable to synchronize active UI list in a given time amount.");
+                    GFILog.LogWarning("Unable to synchronize active UI list in a given time amount.");
                 }
             }
             catch (Exception e)
             {
-                LANDETROLog.LogError("Unknown exception when notifying all UIs: {0}", e.Message);
+                GFILog.LogError("Unknown exception when notifying all UIs: {0}", e.Message);
             }
             finally
             {
@@ -402,12 +402,12 @@ namespace OpStatusMonitor
                 }
                 else
                 {
-                    LANDETROLog.LogWarning("Unable to synchronize active UI list in a given time amount.");
+                    GFILog.LogWarning("Unable to synchronize active UI list in a given time amount.");
                 }
             }
             catch (Exception e)
             {
-                LANDETROLog.LogError("Unknown exception when updating UI list: {0}", e.Message);
+                GFILog.LogError("Unknown exception when updating UI list: {0}", e.Message);
             }
             finally
             {
@@ -427,12 +427,12 @@ namespace OpStatusMonitor
                 }
                 else
                 {
-                    LANDETROLog.LogWarning("Unable to synchronize active UI list in a given time amount.");
+                    GFILog.LogWarning("Unable to synchronize active UI list in a given time amount.");
                 }
             }
             catch (Exception e)
             {
-                LANDETROLog.LogError("Unknown exception while trying to add UI to active UI list: {0}", e.Message);
+                GFILog.LogError("Unknown exception while trying to add UI to active UI list: {0}", e.Message);
             }
             finally
             {
@@ -452,12 +452,12 @@ namespace OpStatusMonitor
                 }
                 else
                 {
-                    LANDETROLog.LogWarning("Unable to synchronize active UI list in a given time amount.");
+                    GFILog.LogWarning("Unable to synchronize active UI list in a given time amount.");
                 }
             }
             catch (Exception e)
             {
-                LANDETROLog.LogError("Unknown exception while trying to add UI to active UI list: {0}", e.Message);
+                GFILog.LogError("Unknown exception while trying to add UI to active UI list: {0}", e.Message);
             }
             finally
             {
