@@ -177,10 +177,11 @@ namespace ESECCrmi {
 					}
 
 					/// after removing the referenced object under the old guid, check if the new guid is available to create a
-					/// new hash table refrence for the new guid...
+					/// new hash table refrence for the new guid; if it is not, the computer stays under its old guid
 					if (m_compGuids.ContainsKey(newComputer.ComputerGuid))
 					{
 						GFILog.LogError("The new guid {0} is already contained in the computer guids!", newComputer.ComputerGuid);
+						m_compGuids.Add(oldGuid, currComputer);
 						return false;
 					}
 

@@ -136,9 +136,8 @@ namespace StatusAgents
 
                 this.task = new DebugingTask();
                 this.task.StatusChanged += new DebugingTask.StatusDelegate(task_StatusChanged);
-                // An empty user name selects the second argument's mode. A null User throws here,
-                // and the catch only logs the error.
-                this.task.ExecuteTask(this.computer, this.user.Length == 0, this.user, this.password);
+                // An empty or missing user name selects the second argument's mode.
+                this.task.ExecuteTask(this.computer, string.IsNullOrEmpty(this.user), this.user, this.password);
             }
             catch (Exception ex)
             {

@@ -114,6 +114,8 @@ namespace ESECCrmi.Tests
             computers.Begin();
             computers.AddComputer(Pc("g1", "PC1", "p"));
             computers.AddComputer(Pc("g2", "PC2", "p"));
+            Assert.False(computers.ComputerGuidChange("g1", Pc("g2", "PC1", "p")));
+            Assert.Same(computers.GetComputerAt(0), computers.GetComputerByGuid("g1"));
             Computer renewed = Pc("g9", "PC1", "p");
             Assert.True(computers.ComputerGuidChange("g1", renewed));
             Assert.Same(renewed, computers.GetComputerAt(0));

@@ -38,8 +38,10 @@ namespace ESECCrmi.Tests
 
             read.DeleteFirstNEntries(2);
             Assert.Equal("PC3", new Deployment().GetFirstDeployment().Computer);
+            Assert.Equal("PC3", read.GetFirstDeployment().Computer);
             read.DeleteAllEntries();
             Assert.Equal(0, new Deployment().DeploymentCount());
+            Assert.Equal(0, read.DeploymentCount());
         }
 
         [Fact]

@@ -63,7 +63,7 @@ namespace StatusAgents.Tests
             TestData.Fresh();
             string policy = Data.AddPolicy("Sales", "", "");
             string pc1 = Data.AddComputer("pc1", policy, false);
-            Data.AddComputer("pc2", policy, false);
+            string pc2 = Data.AddComputer("pc2", policy, false);
 
             using (ConsoleHost host = new ConsoleHost())
             {
@@ -72,6 +72,10 @@ namespace StatusAgents.Tests
                 Ui.Do(() => host.Framework.SendRequest("idOther", "idMonitorAgents", "RefreshAll", false));
                 Assert.Equal(1, host.WaitForRows(1));
                 Assert.Equal("pc2", host.Row(0)[0]);
+                Data.RemoveComputer(pc2);
+                Ui.Do(() => host.Framework.SendRequest("idOther", "idMonitorAgents", "RefreshAll", false));
+                Assert.Equal(0, host.WaitForRows(0));
+                Assert.Equal("No agents found", Ui.Get(() => Ui.Field<Label>(host.Panel, "lblNoItems").Text));
             }
         }
 
@@ -125,17 +129,19 @@ namespace StatusAgents.Tests
             }
         }
 
-        [Fact]
-        public void A4_CollectDebugLogsRunsTheTaskWithThePolicyCredentialsAndShowsTheResult()
+        [Theory]
+        [InlineData("admin", "secret")]
+        [InlineData(null, null)]
+        public void A4_CollectDebugLogsRunsTheTaskWithThePolicyCredentialsAndShowsTheResult(string user, string password)
         {
             TestData.Fresh();
-            Data.AddComputer("localhost", Data.AddPolicy("Sales", "admin", "secret"), false);
+            Data.AddComputer("localhost", Data.AddPolicy("Sales", user, password), false);
 
             using (ConsoleHost host = new ConsoleHost())
             {
                 host.WaitForRows(1);
                 string[] result = CollectDebugLogs(host, 0);
-                Assert.Equal(new[] { "Copy complete!", "Information", "Copy complete!", "100", "admin", "secret" }, result);
+                Assert.Equal(new[] { "Copy from localhost complete!", "Information", "Copy from localhost complete!", "100", user, password, "OK" }, result);
             }
         }
 
@@ -148,13 +154,13 @@ namespace StatusAgents.Tests
             using (ConsoleHost host = new ConsoleHost())
             {
                 host.WaitForRows(1);
-                Assert.Equal(new[] { "Computer offline", "Error" }, CollectDebugLogs(host, 0).Take(2));
+                Assert.Equal(new[] { "Computer pc-nowhere.invalid offline", "Error" }, CollectDebugLogs(host, 0).Take(2));
             }
         }
 
         /// <summary>
         /// Clicks Collect debug logs for the row, waits for the result box, and returns its text and
-        /// icon, the dialog's status text and progress, and the user and password it was given.
+        /// icon, the dialog's status text and progress, the user and password it was given, and its button's text.
         /// </summary>
         private static string[] CollectDebugLogs(ConsoleHost host, int row)
         {
@@ -169,7 +175,7 @@ namespace StatusAgents.Tests
                 {
                     box.Controls["lblText"].Text, MessageBoxIcon.Error.Equals(box.Tag) ? "Error" : MessageBoxIcon.Information.Equals(box.Tag) ? "Information" : "",
                     Ui.Field<Label>(dialog, "lblStatus").Text, Ui.Field<ProgressBar>(dialog, "pbProgress").Value.ToString(),
-                    Ui.Field<string>(dialog, "user"), Ui.Field<string>(dialog, "password"),
+                    Ui.Field<string>(dialog, "user"), Ui.Field<string>(dialog, "password"), Ui.Field<Button>(dialog, "btnCancel").Text,
                 };
                 ((Button)box.AcceptButton).PerformClick();
                 return seen;

@@ -186,6 +186,8 @@ namespace StatusAgents.Tests
             policies.AddPolicy(name);
             policies.Commit();
             string guid = new Policies().PolicyNameExists(name);
+            if (user == null)
+                return guid; // a new policy's bare <LogonCredentials />
             PolicySettings settings = new PolicySettings(guid);
             settings.SelectNode("LogonCredentials");
             settings.SetNodeProperty("inherit", "0");

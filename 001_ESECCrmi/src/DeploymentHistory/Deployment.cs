@@ -352,12 +352,13 @@ namespace ESECCrmi.DeploymentHistory
                     }
 
                     // Removes every child of the root, not only Deployment nodes. The in-memory
-                    // list is not cleared here.
+                    // list is cleared too.
                     XmlNode xmlroot = m_xmlDoc.SelectSingleNode("ESECConfiguration");
                     while (xmlroot.FirstChild != null)
                     {
                         xmlroot.RemoveChild(xmlroot.FirstChild);
                     }
+                    m_deploymentsList.Clear();
 
                     //Save the physical file
                     m_xmlDoc.Save(Config.DeploymentXml);
@@ -469,6 +470,7 @@ namespace ESECCrmi.DeploymentHistory
                         currDepNode = root.SelectSingleNode("Deployment");
                         root.RemoveChild(currDepNode);
                     }
+                    m_deploymentsList.RemoveRange(0, n);
 
                     m_xmlDoc.Save(Config.DeploymentXml);
                 }

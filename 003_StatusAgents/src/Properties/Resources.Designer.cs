@@ -84,7 +84,7 @@ namespace StatusAgents.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to No services found.
+        ///   Looks up a localized string similar to No agents found.
         /// </summary>
         internal static string NoItems {
             get {
@@ -93,7 +93,7 @@ namespace StatusAgents.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Up-to-date.
+        ///   Looks up a localized string similar to OK.
         /// </summary>
         internal static string OK {
             get {
@@ -129,7 +129,7 @@ namespace StatusAgents.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Collecting information.
+        ///   Looks up a localized string similar to Collecting information from {0}.
         /// </summary>
         internal static string StatusCollectingInformation {
             get {
@@ -138,7 +138,7 @@ namespace StatusAgents.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Computer offline.
+        ///   Looks up a localized string similar to Computer {0} offline.
         /// </summary>
         internal static string StatusComputerOffline {
             get {
@@ -147,7 +147,7 @@ namespace StatusAgents.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connecting to computer.
+        ///   Looks up a localized string similar to Connecting to computer {0}.
         /// </summary>
         internal static string StatusConnectingComputer {
             get {
@@ -156,7 +156,7 @@ namespace StatusAgents.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Copy complete!.
+        ///   Looks up a localized string similar to Copy from {0} complete!.
         /// </summary>
         internal static string StatusCopyComplete {
             get {
@@ -165,7 +165,7 @@ namespace StatusAgents.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Copy debug files.
+        ///   Looks up a localized string similar to Copy debug files from {0}.
         /// </summary>
         internal static string StatusCopyDebugFiles {
             get {
