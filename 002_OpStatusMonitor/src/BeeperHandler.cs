@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.IO.Hashing;
 using ESECCrmi.NotifyMsgs;
 
 namespace OpStatusMonitor
@@ -246,8 +247,6 @@ namespace OpStatusMonitor
             return data;
         }
 
-        private static uint[] crcTable;
-
         /// <summary>
         /// CRC-32 (the zip polynomial) of the file's bytes; 0 when the file can't be read.
         /// </summary>
@@ -264,23 +263,7 @@ namespace OpStatusMonitor
                 return 0;
             }
 
-            if (crcTable == null)
-            {
-                uint[] table = new uint[256];
-                for (uint n = 0; n < 256; n++)
-                {
-                    uint c = n;
-                    for (int k = 0; k < 8; k++)
-                        c = ((c & 1) != 0) ? (0xEDB88320 ^ (c >> 1)) : (c >> 1);
-                    table[n] = c;
-                }
-                crcTable = table;
-            }
-
-            uint crc = 0xFFFFFFFF;
-            foreach (byte b in bytes)
-                crc = crcTable[(crc ^ b) & 0xFF] ^ (crc >> 8);
-            return crc ^ 0xFFFFFFFF;
+            return Crc32.HashToUInt32(bytes);
         }
     }
 }

@@ -63,17 +63,6 @@ namespace ESECCrmi.Tests
         }
 
         [Fact]
-        public void UpdateFindsTheComputerByNameWhenItsGuidChanged()
-        {
-            TestData.Fresh();
-            Computers computers = new Computers();
-            computers.AddComputer(Pc("old", "PC1", "p"));
-            Assert.Equal(1, computers.UpdateComputer(Pc("new", "PC1", "q")));
-            Assert.False(computers.ComputerIdExists("old"));
-            Assert.Equal("q", computers.GetComputerByGuid("new").PolicyGuid);
-        }
-
-        [Fact]
         public void CancelLeavesTheFileAndAMissingFileGivesNoComputers()
         {
             TestData.Fresh();

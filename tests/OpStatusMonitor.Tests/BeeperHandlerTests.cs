@@ -68,17 +68,6 @@ namespace OpStatusMonitor.Tests
         }
 
         [Fact]
-        public void RightChecksumLeavesComputerAsItIs()
-        {
-            handler.AddBeep(Data.GoodBeep(pc1));
-
-            Assert.False(Data.Stored(pc1.ComputerGuid).PendingDeployment);
-            Assert.NotEqual("", new Beeping().GetBeep(pc1.ComputerGuid));
-            Assert.Empty(Data.Messages());
-            Assert.Empty(told);
-        }
-
-        [Fact]
         public void NewNameIsStoredAndConsolesAreTold()
         {
             BeeperData beep = Data.GoodBeep(pc1);

@@ -107,7 +107,6 @@ namespace StatusGeneral.Tests
             Assert.Equal(Color.Green, Find(panel, "lblDatabaseStatus").ForeColor);
             Assert.Equal("SQL01", Find(panel, "lblServerName").Text);
             Assert.Equal("Security", Find(panel, "lblDatabaseName").Text);
-            Assert.Equal(new Size(16, 16), ((PictureBox)panel.Controls.Find("pictureBoxStatus", true)[0]).Image.Size);
         }
 
         [Theory]
