@@ -198,6 +198,7 @@ namespace OpStatusMonitor
                          beeping.Begin();
 
                          if (beeping.SetBeep(computer.ComputerGuid, DateTime.Now.ToOADate().ToString(new CultureInfo("en-US")))) beeping.Commit();
+                         else beeping.Cancel();
 
                          //Update computer
                          ESECCrmi.Computers computers = new ESECCrmi.Computers();
@@ -248,9 +249,8 @@ namespace OpStatusMonitor
                 properties["strictBinding"] = false;
                 properties["secure"] = true;
 
-                NTAccount everyone = (NTAccount)new SecurityIdentifier("S-1-1-0").Translate(typeof(NTAccount));
-                string strEveryone = everyone.ToString(); ;
-                properties["authorizedGroup"] = strEveryone;
+                NTAccount administrators = (NTAccount)new SecurityIdentifier("S-1-5-32-544").Translate(typeof(NTAccount));
+                properties["authorizedGroup"] = administrators.ToString();
 
                 op_Channel = new IpcChannel(properties, null, null);
 
@@ -264,7 +264,7 @@ namespace OpStatusMonitor
             }
             catch (Exception err)
             {
-                GFILog.LogEntry(GFILogType.Information, "Error why trying to start listening on StatusMonitor OP: {0}", err.Message);
+                GFILog.LogEntry(GFILogType.Error, "Error why trying to start listening on StatusMonitor OP: {0}", err.Message);
             }
         }
         //METHOD: StopListen
