@@ -307,6 +307,7 @@ namespace StatusAgents
             if (disposing && (components != null))
             {
                 components.Dispose();
+                MonitorComm.CommunicationDataReceived -= new CommunicationDelegate(MonitorComm_CommunicationDataReceived);
             }
             base.Dispose(disposing);
         }

@@ -142,6 +142,7 @@ namespace StatusAgents
             catch (Exception ex)
             {
                 GFILog.LogError(ex.Message);
+                this.lastMessage = ex.Message;
             }
             GFILog.LogInfo("<<");
         }
@@ -163,13 +164,16 @@ namespace StatusAgents
         }
 
         /// <summary>
-        /// Runs on the UI thread. The result box shows the last formatted progress message. task is
-        /// null if the DebugingTask constructor threw.
+        /// Runs on the UI thread. The result box shows the last formatted progress message, or the
+        /// error that stopped the worker. task is null if the DebugingTask constructor threw. A
+        /// dialog cancelled while the worker ran shows no result.
         /// </summary>
         private void bgworkerCollectLogs_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (this.bgworkerCollectLogs.CancellationPending)
+                return;
             this.btnCancel.Text = Properties.Resources.OK;
-            if (this.task.IsSuccessfull)
+            if (this.task != null && this.task.IsSuccessfull)
             {
                 CommonUtils.MsgBox.Show(this.lastMessage, MessageBoxButtons.OK, MessageBoxIcon.Information);
                 this.DialogResult = DialogResult.OK;
@@ -211,13 +215,14 @@ namespace StatusAgents
         }
 
         /// <summary>
-        /// Setting DialogResult on a modal form closes it. While the worker is busy this closes
-        /// with Cancel, but the worker itself is not cancelled.
+        /// Setting DialogResult on a modal form closes it. While the worker is busy this cancels
+        /// the worker and closes with Cancel.
         /// </summary>
         private void btnCancel_Click(object sender, EventArgs e)
         {
             if (this.bgworkerCollectLogs.IsBusy)
             {
+                this.bgworkerCollectLogs.CancelAsync();
                 this.DialogResult = DialogResult.Cancel;
             }
             else

@@ -43,6 +43,7 @@ namespace StatusAgents.Tests
         {
             TestData.Fresh();
             string pc1 = Data.AddComputer("pc1", Data.AddPolicy("Sales", "", ""), false);
+            new ConsoleHost().Dispose(); // a closed page no longer takes the plug-in's events
 
             using (ConsoleHost host = new ConsoleHost())
             {

@@ -170,8 +170,6 @@ namespace StatusAgents.Tests
 
         public void Dispose()
         {
-            MonitorComm.CommunicationDataReceived -= (CommunicationDelegate)Delegate.CreateDelegate(
-                typeof(CommunicationDelegate), this.Page, "MonitorComm_CommunicationDataReceived");
             Ui.Do(() => this.window.Dispose());
         }
     }

@@ -218,6 +218,7 @@ namespace StatusAgents.Panels
           }
         }
         dialog.ShowDialog();
+        dialog.Dispose();
       }
       catch (Exception ex)
       {
