@@ -220,13 +220,14 @@ namespace ESECCrmi
 			// plaintext is never longer than ciphertext.
 			byte[] plainTextBytes = new byte[cipherTextBytes.Length];
 			
-			// Start decrypting.
-			int decryptedByteCount = cryptoStream.Read(plainTextBytes, 0, plainTextBytes.Length);
+			// Start decrypting; a read may return part of the data, so read until the stream ends.
+			int decryptedByteCount = 0;
+			int readCount;
+			while ((readCount = cryptoStream.Read(plainTextBytes, decryptedByteCount, plainTextBytes.Length - decryptedByteCount)) > 0)
+				decryptedByteCount += readCount;
 			
 			// Close both streams.
 			memoryStream.Close();
-			// The plaintext is taken from a single Read call, so decryptedByteCount is used as the
-			// whole result length.
 			cryptoStream.Close();
 			
 			// Convert decrypted data into a string. 

@@ -161,7 +161,10 @@ namespace ESECCrmi
 
                 for (int digit = 0; digit < strDouble.Length; digit++)
                 {
-                    if (!validCharacters.Contains(strDouble[digit].ToString()))
+                    // A leading minus sign is kept, not taken for the decimal separator.
+                    if (digit == 0 && strDouble[digit] == '-')
+                        sanitisedDouble += "-";
+                    else if (!validCharacters.Contains(strDouble[digit].ToString()))
                     {
                         if (needSeparator == false)
                             sanitisedDouble += ".";

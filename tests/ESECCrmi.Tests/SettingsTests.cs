@@ -121,6 +121,33 @@ namespace ESECCrmi.Tests
             general.Cancel();
             general.Commit();
             Assert.Equal("", new GeneralSettings().GetProperty("AutoUpdate"));
+            Assert.Equal("", general.GetProperty("AutoUpdate"));
+            general.Begin();
+            general.Commit();
+            Assert.Equal("", new GeneralSettings().GetProperty("AutoUpdate"));
+        }
+
+        [Fact]
+        public void ReloadReadsTheNewModuleValuesAndKeepsUsersOverAMalformedFile()
+        {
+            TestData.Fresh();
+            Lay.File(Config.MiscellaneousXml, "<ESECConfiguration><Agent><Timeout>10</Timeout></Agent></ESECConfiguration>");
+            Miscellaneous misc = new Miscellaneous();
+            Assert.True(misc.SetModule("Agent"));
+            Users users = new Users();
+            users.AddNewUser("Alice");
+            Assert.True(users.Save());
+            System.Threading.Thread.Sleep(50);
+            Lay.File(Config.MiscellaneousXml, "<ESECConfiguration><Agent><Timeout>20</Timeout></Agent></ESECConfiguration>");
+            Lay.File(Config.UsersXml, "<ESECConfiguration><Users><User>");
+            misc.Reload();
+            users.Reload();
+
+            Assert.Equal("20", misc.GetProperty("Timeout"));
+            misc.SetProperty("Timeout", "30");
+            Assert.True(misc.Save());
+            Assert.Contains("30", Lay.Read(Config.MiscellaneousXml));
+            Assert.NotEqual("", users.UserExists("alice", true));
         }
 
         [Fact]

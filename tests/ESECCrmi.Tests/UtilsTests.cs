@@ -19,6 +19,7 @@ namespace ESECCrmi.Tests
 
             Assert.Matches("^[0-9a-f]{32}$", utils.GenerateGUID());
             Assert.Equal(46000.5, Utils.SafeConvertToDouble("46000,5"));
+            Assert.Equal(-3.5, Utils.SafeConvertToDouble("-3.5"));
 
             NormalOpTimeEncoder week = new NormalOpTimeEncoder("0x0,0x0,0x0,0x0,0x0,0x0,0x0");
             week[1, 3] = true;

@@ -120,8 +120,8 @@ namespace ESECCrmi.Settings
 		}
 
 		/// <summary>
-		/// Releases the lock without saving; the in-memory edits remain until the next Reload finds
-		/// a newer file.
+		/// Releases the lock without saving; the in-memory edits are dropped by loading the file
+		/// again.
 		/// </summary>
 		public void Cancel()
 		{
@@ -129,6 +129,7 @@ namespace ESECCrmi.Settings
 			{
 				return;
 			}
+			this.Load();
 			mutex.ReleaseMutex();
 			m_havingMutex = false;
 		}
@@ -153,7 +154,9 @@ namespace ESECCrmi.Settings
 		{
 			try
 			{
-				this.xmlDoc.Load(Config.GeneralSettingsXml);
+				XmlDocument doc = new XmlDocument();
+				doc.Load(Config.GeneralSettingsXml);
+				this.xmlDoc = doc;
 				this.lastRead = DateTime.Now.ToOADate();
 				this.mainNode = xmlDoc.SelectSingleNode("ESECConfiguration/General");
 			}

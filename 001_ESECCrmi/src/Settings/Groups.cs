@@ -480,8 +480,9 @@ namespace ESECCrmi.Settings
         if (groupsNodeList == null)
           return false;
 
-        foreach (XmlNode groupsNode in groupsNodeList)
-          groupsNode.ParentNode.RemoveChild(groupsNode);
+        // Count reads the whole list before the first removal, so removing cannot end the walk early.
+        for (int i = 0; i < groupsNodeList.Count; i++)
+          groupsNodeList[i].ParentNode.RemoveChild(groupsNodeList[i]);
 
         return true;
       }
@@ -550,7 +551,9 @@ namespace ESECCrmi.Settings
     {
       try
       {
-        m_xmlDoc.Load(Config.GroupsXml);
+        XmlDocument doc = new XmlDocument();
+        doc.Load(Config.GroupsXml);
+        m_xmlDoc = doc;
         // Stamped after loading, so a write made during the load is not seen by later Reload
         // calls.
         m_lastRead = DateTime.Now.ToOADate();

@@ -7,6 +7,7 @@ namespace ESECCrmi.Settings
         private System.Xml.XmlDocument xmlDoc;
         private double lastRead;
         private System.Xml.XmlNode currentNode;
+        private string currentModule;
 
         #endregion
 
@@ -43,6 +44,7 @@ namespace ESECCrmi.Settings
             try
             {
                 //Select the section inside tag ESECConfiguration
+                currentModule = moduleName;
                 currentNode = xmlDoc.SelectSingleNode("ESECConfiguration/" + moduleName);
                 // The module name is placed directly into the XPath. A name that is not a valid
                 // path throws and is logged below. A name that matches nothing leaves currentNode
@@ -163,7 +165,15 @@ namespace ESECCrmi.Settings
         {
             try
             {
-                xmlDoc.Load(ESECCrmi.Config.MiscellaneousXml);
+                System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
+                doc.XmlResolver = null;
+                doc.Load(ESECCrmi.Config.MiscellaneousXml);
+                xmlDoc = doc;
+                // The selected module is looked up again in the document just loaded.
+                if (currentNode != null)
+                {
+                    currentNode = xmlDoc.SelectSingleNode("ESECConfiguration/" + currentModule);
+                }
                 // The stamp is local time taken after loading. Reload compares the file's last
                 // write time against it, so only writes made after this moment trigger a reload.
                 lastRead = System.DateTime.Now.ToOADate();

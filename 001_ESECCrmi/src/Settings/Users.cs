@@ -368,7 +368,10 @@ namespace ESECCrmi.Settings
 			{
 				// On failure the previous document and m_lastRead are kept, so the next Reload
 				// tries again.
-				m_xmlDoc.Load(Config.UsersXml);
+				XmlDocument doc = new XmlDocument();
+				doc.XmlResolver = null;
+				doc.Load(Config.UsersXml);
+				m_xmlDoc = doc;
 				m_lastRead = DateTime.Now.ToOADate();
 			}
 			catch (Exception ex)
