@@ -353,31 +353,34 @@ namespace ESECCrmi {
 		{
 			try
 			{
-				if (m_computers.Count == 0)
-					return null;
+				lock(listLockObject)
+				{
+					if (m_computers.Count == 0)
+						return null;
 
-				// A null or empty policy guid means no filter. The cursor m_currComputerIndex
-				// belongs to the instance, so two iterations on the same object move the same
-				// position.
-				if (policyGuid == null || policyGuid == "")
-				{
-					m_currComputerIndex = 0;
-					return m_computers[0];
-				}
-				else 
-				{
-					for(int i=0;i<m_computers.Count;i++)
+					// A null or empty policy guid means no filter. The cursor m_currComputerIndex
+					// belongs to the instance, so two iterations on the same object move the same
+					// position.
+					if (policyGuid == null || policyGuid == "")
 					{
-						if (m_computers[i].PolicyGuid == policyGuid)
+						m_currComputerIndex = 0;
+						return m_computers[0];
+					}
+					else 
+					{
+						for(int i=0;i<m_computers.Count;i++)
 						{
-							m_currComputerIndex = i;
-							return m_computers[i];
+							if (m_computers[i].PolicyGuid == policyGuid)
+							{
+								m_currComputerIndex = i;
+								return m_computers[i];
+							}
 						}
+
+						return null;
 					}
 
-					return null;
 				}
-
 			}
 			catch(Exception ex)
 			{
@@ -390,28 +393,31 @@ namespace ESECCrmi {
 		{
 			try
 			{
-				// The pre-increment steps past the computer returned last. For example, with 3
-				// computers and index 2 returned, the index becomes 3 and the call returns null.
-				if ( (++m_currComputerIndex) < m_computers.Count )
+				lock(listLockObject)
 				{
-					if (policyGuid == null || policyGuid == "")
+					// The pre-increment steps past the computer returned last. For example, with 3
+					// computers and index 2 returned, the index becomes 3 and the call returns null.
+					if ( (++m_currComputerIndex) < m_computers.Count )
 					{
-						return m_computers[m_currComputerIndex];
-					}
-					else 
-					{
-						for(int i=m_currComputerIndex;i<m_computers.Count;i++)
+						if (policyGuid == null || policyGuid == "")
 						{
-							if (m_computers[i].PolicyGuid == policyGuid)
+							return m_computers[m_currComputerIndex];
+						}
+						else 
+						{
+							for(int i=m_currComputerIndex;i<m_computers.Count;i++)
 							{
-								m_currComputerIndex = i;
-								return m_computers[i];
+								if (m_computers[i].PolicyGuid == policyGuid)
+								{
+									m_currComputerIndex = i;
+									return m_computers[i];
+								}
 							}
 						}
 					}
-				}
 
-				return null;
+					return null;
+				}
 			}
 			catch(Exception ex)
 			{
@@ -636,9 +642,16 @@ namespace ESECCrmi {
 		{
 			if (m_havingMutex)
 			{
-				SaveXml();
-				mutex.ReleaseMutex();
-				m_havingMutex = false;
+				// A failed save throws to the caller, after the mutex is released.
+				try
+				{
+					SaveXml();
+				}
+				finally
+				{
+					mutex.ReleaseMutex();
+					m_havingMutex = false;
+				}
 			}
 		}
 
@@ -748,6 +761,9 @@ namespace ESECCrmi {
 			}
 		}
 
+		/// <summary>
+		/// Save failures are logged and rethrown wrapped in a new exception, as in LoadXml.
+		/// </summary>
 		private void SaveXml()
 		{
 			try
@@ -758,9 +774,9 @@ namespace ESECCrmi {
 
 				lock(listLockObject)
 				{
-					// This copies only the reference, so serialization runs outside the lock on
-					// the live list.
-					currList = m_computers;
+					// A copy is taken, so serialization runs outside the lock on a list that no
+					// other thread changes.
+					currList = new List<Computer>(m_computers);
 				}
 
 				// Writing to a side file first means a failed serialization leaves the existing
@@ -776,11 +792,16 @@ namespace ESECCrmi {
 
 					File.Move(Config.ComputersXml + "_temp", Config.ComputersXml);
 				}
+				else
+				{
+					throw new Exception("Unable to serialize the computers.");
+				}
 			}
 			catch(Exception ex)
 			{
 				GFILog.LogEntry(GFILogType.Error, "Error while saving xml: " + ex.Message);
-
+				Exception newEx = new Exception("Error saving xml", ex);
+				throw newEx;
 			}
 		}
 	}

@@ -96,10 +96,11 @@ namespace ESECCrmi
 
                 lock (listLockObject)
                 {
-                    // Removes by reference, which takes out the first occurrence; the cursor is
-                    // not moved, so the next GetNextAgentLog skips the entry that moved into this
-                    // slot.
+                    // Removes by reference, which takes out the first occurrence; the cursor
+                    // steps back, so the next GetNextAgentLog returns the entry that moved into
+                    // this slot.
                     agentLogs.Remove(tobeRemoved);
+                    agentLogsIndex--;
                 }
 
                 return true;
@@ -151,9 +152,9 @@ namespace ESECCrmi
                 List<AgentLogsEntry> _alEntries;
                 lock (listLockObject)
                 {
-                    // Copies only the reference; serialization runs outside the lock on the same
-                    // list that AddAgentLog changes.
-                    _alEntries = agentLogs;
+                    // A copy is taken, so serialization runs outside the lock on a list that
+                    // AddAgentLog does not change.
+                    _alEntries = new List<AgentLogsEntry>(agentLogs);
                 }
                 // Writes to a temporary file first so a failed serialization leaves the existing
                 // storage file untouched.

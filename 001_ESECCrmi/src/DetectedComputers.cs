@@ -216,8 +216,11 @@ namespace ESECCrmi
 
                 XmlNode documentElement = m_xmlDoc.SelectSingleNode("ESECConfiguration");
                 // Uses the node list from the last GetFirstComputer/GetNextComputer. That list is
-                // not refreshed here, so call GetNextComputer before removing again.
+                // dropped here, so call GetNextComputer before removing again; the cursor steps
+                // back, so GetNextComputer returns the computer that followed the removed one.
                 documentElement.RemoveChild(computerNodes[m_computerIndex]);  
+                computerNodes = null;
+                m_computerIndex--;
 
                 return true;
             }
@@ -296,15 +299,18 @@ namespace ESECCrmi
 
         }
 
-        public void Commit()
+        /// <returns>False when nothing was saved: the save failed, or Begin was not called.</returns>
+        public bool Commit()
         {
+            bool saved = false;
             if (m_havingMutex)
             {
-                // A failed save is logged by Save, and the lock is still released.
-                Save();
+                // A failed save is logged by Save and returned, and the lock is still released.
+                saved = Save();
                 mutex.ReleaseMutex();
                 m_havingMutex = false;
             }
+            return saved;
         }
 
         /// <summary>

@@ -134,6 +134,21 @@ namespace ESECCrmi.Tests
         }
 
         [Fact]
+        public void AFailedSaveIsSeenByTheCommitCallerAndFreesTheLock()
+        {
+            TestData.Fresh();
+            string side = (Config.ComputersXml + "_temp").Replace('\\', System.IO.Path.DirectorySeparatorChar);
+            System.IO.Directory.CreateDirectory(side);
+            Computers computers = new Computers();
+            computers.Begin();
+            computers.AddComputer(Pc("g1", "PC1", "p"));
+            Assert.ThrowsAny<System.Exception>(() => computers.Commit());
+            Assert.True(System.Threading.Tasks.Task.Run(() => new Computers().GetComputerCount()).Wait(5000));
+            Assert.Equal(0, new Computers().GetComputerCount());
+            System.IO.Directory.Delete(side);
+        }
+
+        [Fact]
         public void C3_DetectedComputersAreKeptUntilRemoved()
         {
             TestData.Fresh();
@@ -164,6 +179,24 @@ namespace ESECCrmi.Tests
             DetectedComputers after = new DetectedComputers();
             Assert.Equal("d1", after.GetFirstComputer().ComputerGuid);
             Assert.Null(after.GetNextComputer());
+        }
+
+        [Fact]
+        public void RemovingTheCurrentDetectedComputerSkipsNone()
+        {
+            TestData.Fresh();
+            DetectedComputers detected = new DetectedComputers();
+            detected.Begin();
+            detected.AddComputer(Pc("d1", "PC1", "p"));
+            detected.AddComputer(Pc("d2", "PC2", "p"));
+            detected.AddComputer(Pc("d3", "PC3", "p"));
+            Assert.Equal("d1", detected.GetFirstComputer().ComputerGuid);
+            Assert.True(detected.RemoveCurrentComputer());
+            Assert.False(detected.RemoveCurrentComputer());
+            Assert.Equal("d2", detected.GetNextComputer().ComputerGuid);
+            Assert.Equal("d3", detected.GetNextComputer().ComputerGuid);
+            detected.Commit();
+            Assert.Equal("d2", new DetectedComputers().GetFirstComputer().ComputerGuid);
         }
 
         [Fact]

@@ -100,5 +100,21 @@ namespace ESECCrmi.Tests
             Assert.NotNull(after.GetFirstAgentLog());
             Assert.Null(after.GetNextAgentLog());
         }
+
+        [Fact]
+        public void RemovingTheCurrentAgentLogSkipsNone()
+        {
+            TestData.Fresh();
+            DatabaseLogs logs = new DatabaseLogs();
+            AgentLogsEntry a = new AgentLogsEntry(), b = new AgentLogsEntry(), c = new AgentLogsEntry();
+            logs.AddAgentLog(a);
+            logs.AddAgentLog(b);
+            logs.AddAgentLog(c);
+            Assert.Same(a, logs.GetFirstAgentLog());
+            Assert.True(logs.RemoveAgentLog());
+            Assert.Same(b, logs.GetNextAgentLog());
+            Assert.Same(c, logs.GetNextAgentLog());
+            Assert.Null(logs.GetNextAgentLog());
+        }
     }
 }
