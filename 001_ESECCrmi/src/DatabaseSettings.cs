@@ -34,8 +34,11 @@ namespace ESECCrmi
 			try
 			{
 				// A failed read gives an empty string, so decryption or parsing fails and the
-				// document keeps its previous contents.
-				this.m_xmlDoc.LoadXml(this.utils.DecryptStr("ENCRYPTION_KEY_PLACEHOLDER", this.ReadXml()));
+				// document keeps its previous contents: the text is parsed into a fresh document
+				// that replaces the current one only when it parsed.
+				XmlDocument xmlDoc = new XmlDocument();
+				xmlDoc.LoadXml(this.utils.DecryptStr("ENCRYPTION_KEY_PLACEHOLDER", this.ReadXml()));
+				this.m_xmlDoc = xmlDoc;
 				this.m_lastRead = DateTime.Now.ToOADate();
 			}
 			catch(Exception ex)
@@ -73,7 +76,8 @@ namespace ESECCrmi
 		/// </summary>
 		/// <param name="propertyName">The name of the property to add or change</param>
 		/// <param name="propertyValue">The value of the new property</param>
-		public void SetProperty(string propertyName, string propertyValue)
+		/// <returns>false when the value could not be set</returns>
+		public bool SetProperty(string propertyName, string propertyValue)
 		{
 			try
 			{
@@ -88,10 +92,12 @@ namespace ESECCrmi
 					newNode.InnerText = propertyValue;
 					this.m_xmlDoc.SelectSingleNode(xmlRoot).AppendChild(newNode);
 				}
+				return true;
 			}
 			catch(Exception ex)
 			{
 				GfiLogging.GFILog.LogError("Error setting property value: " + ex.Message);
+				return false;
 			}
 		}
 
@@ -116,12 +122,16 @@ namespace ESECCrmi
 
 		/// <summary>
 		/// File.CreateText overwrites any existing file with the encrypted text of the whole
-		/// document.
+		/// document. Returns false when the write failed, or when no settings were loaded, in
+		/// which case nothing is written.
 		/// </summary>
-		public void Save()
+		public bool Save()
 		{
 			try
 			{
+				if (this.m_xmlDoc.DocumentElement == null)
+					return false;
+
 				//encrypt the xml into a string
 				string encryptedStr = this.utils.EncryptStr("ENCRYPTION_KEY_PLACEHOLDER", this.m_xmlDoc.InnerXml);
 
@@ -131,10 +141,12 @@ namespace ESECCrmi
 					writer.Write(encryptedStr);
 					writer.Close();
 				}
+				return true;
 			}
 			catch(Exception ex)
 			{
 				GfiLogging.GFILog.LogError("Error saving xml : " + ex.Message);
+				return false;
 			}
 		}
 

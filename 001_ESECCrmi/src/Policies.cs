@@ -18,6 +18,7 @@ namespace ESECCrmi
         double m_lastRead;
         bool m_havingMutex;
         CultureInfo cultinf;
+        System.Collections.Generic.List<string> m_removedFiles = new System.Collections.Generic.List<string>();
         /// <summary>
         /// Static so every instance in a process shares one mutex object; the name lets separate
         /// processes contend for the same lock.
@@ -61,7 +62,10 @@ namespace ESECCrmi
         {
             try
             {
-                XmlNode cNode = xmlDoc.SelectSingleNode("ESECConfiguration/Policies/Policy[@policyName=\"" + policyName + "\"]");
+                XmlNode cNode = null;
+                foreach (XmlNode node in xmlDoc.SelectNodes("ESECConfiguration/Policies/Policy[@policyName]"))
+                    if (cNode == null && node.Attributes["policyName"].Value == policyName)
+                        cNode = node;
 
                 if (cNode == null)
                     return "";
@@ -129,18 +133,18 @@ namespace ESECCrmi
         {
             try
             {
-                XmlNode xNode = xmlDoc.SelectSingleNode("ESECConfiguration/Policies/Policy[@policyName=\"" + policyName + "\"]");
+                XmlNode xNode = null;
+                foreach (XmlNode node in xmlDoc.SelectNodes("ESECConfiguration/Policies/Policy[@policyName]"))
+                    if (xNode == null && node.Attributes["policyName"].Value == policyName)
+                        xNode = node;
                 // The per-policy settings file is named after the GUID with its dashes removed, so
                 // the same form is used to find it.
                 string policyGuid = xNode.Attributes["policyGUID"].Value.Replace("-", "");
 
-                // The node is removed in memory only; the settings file below is deleted straight
-                // away, even though the list change needs a Save or Commit to be written.
+                // The node is removed in memory only; the settings file is deleted by the Commit
+                // that writes the list change, so a Cancel or a failed save keeps it.
                 xNode.ParentNode.RemoveChild(xNode);
-
-                //Remove the Policy Settings file.
-                if (File.Exists(Config.PoliciesFolder + policyGuid + ".xml"))
-                    File.Delete(Config.PoliciesFolder + policyGuid + ".xml");
+                m_removedFiles.Add(Config.PoliciesFolder + policyGuid + ".xml");
 
                 return 1;
             }
@@ -263,24 +267,36 @@ namespace ESECCrmi
             this.Reload();
         }
 
-        public void Commit()
+        /// <summary>
+        /// Returns false when the list was not saved or Begin was not called; the lock taken by
+        /// Begin is released either way.
+        /// </summary>
+        public bool Commit()
         {
+            bool saved = false;
             if (m_havingMutex)
             {
-                // Save errors are logged and swallowed, so the mutex is still released when the
-                // write fails.
-                this.Save();
+                saved = this.Save();
+                //Remove the Policy Settings files of the policies removed since the last load.
+                if (saved)
+                {
+                    foreach (string file in m_removedFiles)
+                        if (File.Exists(file))
+                            File.Delete(file);
+                    m_removedFiles.Clear();
+                }
                 mutex.ReleaseMutex();
                 m_havingMutex = false;
             }
+            return saved;
         }
 
         public void Cancel()
         {
             if (m_havingMutex)
             {
-                // Releases the lock without reloading; the unsaved edits stay in memory until the
-                // next Begin or Reload replaces them because the file is newer.
+                // Reloads the file before releasing the lock, so the unsaved edits are dropped.
+                this.Load();
                 mutex.ReleaseMutex();
                 m_havingMutex = false;
             }
@@ -311,10 +327,12 @@ namespace ESECCrmi
         {
             try
             {
+                // Records the time the load started, so a write made during the load is seen as
+                // newer by the next Reload.
+                double started = DateTime.Now.ToOADate();
+                m_removedFiles.Clear();
                 xmlDoc.Load(Config.PoliciesXml);
-                // Records the time of the load, not the file's write time, so a write made during
-                // the load is not seen as newer.
-                m_lastRead = DateTime.Now.ToOADate();
+                m_lastRead = started;
             }
             catch (Exception ex)
             {
@@ -322,15 +340,17 @@ namespace ESECCrmi
             }
         }
 
-        private void Save()
+        private bool Save()
         {
             try
             {
                 xmlDoc.Save(Config.PoliciesXml);
+                return true;
             }
             catch (Exception ex)
             {
                 GFILog.LogEntry(GFILogType.Error, "Error while saving xml: " + ex.Message);
+                return false;
             }
         }
     }

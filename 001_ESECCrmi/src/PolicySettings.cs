@@ -320,10 +320,10 @@ namespace ESECCrmi
 					XmlNode objNode = m_xmlDoc.CreateElement(subNodeName);
 					XmlNode objTemp = m_xmlDoc.SelectSingleNode("ESECConfiguration/Policy/" + parentNode);
 					objTemp.AppendChild(objNode);
-					// The new node's index assumes the last call to ChildSubNodesCount was
-					// relative to the node that received it, and that it is the last child matched
-					// by that name.
-					m_nIndexOfSubNode = ChildSubNodesCount(subNodeName) - 1;
+					// The cached list is taken under the parent that received the new node, which
+					// is the last child matched by that name.
+					nodes = objTemp.SelectNodes(subNodeName);
+					m_nIndexOfSubNode = nodes.Count - 1;
 					return true;
 				}
 			}
@@ -1690,7 +1690,14 @@ namespace ESECCrmi
 											"<Policy guid=\"" + m_policyGuid + "\"><LogonCredentials /><ControlledPorts /><ControlledDeviceCategories /><PowerUsers /><Users /><DeviceExceptions /><FileFilter /><FileUsers /><Logger /><Alerting /></Policy>\n" +
 										"</ESECConfiguration>");
                 else
-				    m_xmlDoc.Load(m_policyFile);
+                {
+                    // Loaded into a fresh document and swapped in only when the file parsed, so a
+                    // malformed or locked file leaves the current policy in place.
+                    XmlDocument xmlDoc = new XmlDocument();
+                    xmlDoc.XmlResolver = null;
+                    xmlDoc.Load(m_policyFile);
+                    m_xmlDoc = xmlDoc;
+                }
 				// Recorded even when an empty policy was built in memory instead of loaded, so a
 				// file created later with a newer write time is picked up by Reload.
 				m_lastRead = DateTime.Now.ToOADate();

@@ -48,6 +48,30 @@ namespace ESECCrmi.Tests
         }
 
         [Fact]
+        public void C4_CancelDropsTheEditsAndKeepsTheRemovedPolicysSettingsFile()
+        {
+            TestData.Fresh();
+            Policies policies = new Policies();
+            policies.Begin();
+            policies.AddPolicy("Office");
+            policies.Commit();
+            string office = policies.PolicyNameExists("Office");
+            Assert.True(new PolicySettings(office).Save());
+
+            policies.Begin();
+            Assert.Equal(1, policies.AddPolicy("Lab"));
+            Assert.Equal(1, policies.RemovePolicy("Office"));
+            policies.Cancel();
+            Assert.True(File.Exists(SettingsFile(office)));
+            policies.Begin();
+            policies.Commit();
+
+            Policies read = new Policies();
+            Assert.Equal("", read.PolicyNameExists("Lab"));
+            Assert.Equal(office, read.PolicyNameExists("Office"));
+        }
+
+        [Fact]
         public void UnknownPoliciesAreNotFound()
         {
             TestData.Fresh();
@@ -104,6 +128,20 @@ namespace ESECCrmi.Tests
             Assert.Equal(1, read.GetUserDevice(0).WriteAccess);
             Assert.True(read.RemoveUserDevice("dev1"));
             Assert.Null(read.GetFirstUserDevice());
+        }
+
+        [Fact]
+        public void C5_AHalfWrittenPolicyFileLeavesTheLoadedPolicyInPlace()
+        {
+            TestData.Fresh();
+            string guid = Guid.NewGuid().ToString();
+            PolicySettings settings = new PolicySettings(guid);
+            Assert.True(settings.AddNewUser("alice"));
+            Assert.True(settings.Save());
+            File.WriteAllText(SettingsFile(guid), "<ESECConfiguration><Policy>");
+            File.SetLastWriteTime(SettingsFile(guid), DateTime.Now.AddMinutes(1));
+            settings.Reload();
+            Assert.Equal(0, settings.GetUserIndex("alice"));
         }
 
         [Fact]

@@ -23,6 +23,17 @@ namespace ESECCrmi.Tests
         }
 
         [Fact]
+        public void C11_ADamagedDatabaseSettingsFileIsNotOverwritten()
+        {
+            TestData.Fresh();
+            string whole = Lay.Read(Config.DbSettingsXml);
+            string damaged = whole.Substring(0, whole.Length / 2);
+            Lay.File(Config.DbSettingsXml, damaged);
+            new DatabaseSettings().Save();
+            Assert.Equal(damaged, Lay.Read(Config.DbSettingsXml));
+        }
+
+        [Fact]
         public void MissingDatabaseSettingsReadAsNotConfigured()
         {
             TestData.Fresh();
