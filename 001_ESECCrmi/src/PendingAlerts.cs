@@ -118,11 +118,23 @@ namespace ESECCrmi
 
 		/// <summary>
 		/// The named mutex "ESEC_CRMI_Alerts" is shared across processes; callers bracket
-		/// read-modify-save with WaitOne and ReleaseMutex.
+		/// read-modify-save with WaitOne and ReleaseMutex. The file is reloaded once the lock is
+		/// held, so the edits start from what other processes saved; a failed load keeps the
+		/// previous document.
 		/// </summary>
 		public void WaitOne()
 		{
 			mutex.WaitOne();
+			try
+			{
+				XmlDocument xmlDoc = new XmlDocument();
+				xmlDoc.Load(Config.AlertsXml);
+				m_xmlDoc = xmlDoc;
+			}
+			catch (Exception e)
+			{
+				GfiLogging.GFILog.LogEntry(GfiLogging.GFILogType.Error, "Error loading xml: " + e.Message);
+			}
 		}
 
 		public void ReleaseMutex()
@@ -135,10 +147,9 @@ namespace ESECCrmi
 			try
 			{
 				m_xmlDoc = new XmlDocument();
-				m_xmlDoc.Load(Config.AlertsXml);
-				// The mutex is created after the load, so if loading throws, mutex stays null and
-				// WaitOne will fail.
+				// The mutex is created before the load, so WaitOne works even when loading throws.
 				mutex = new MutexClass("ESEC_CRMI_Alerts");
+				m_xmlDoc.Load(Config.AlertsXml);
 			}
 			catch (Exception e)
 			{

@@ -1,3 +1,4 @@
+using System.Threading;
 using ESECCrmi.DeploymentHistory;
 using Security.Tests;
 using Xunit;
@@ -74,5 +75,22 @@ namespace ESECCrmi.Tests
             history.DeleteFirstNEntries(10);
             Assert.Equal(0, new Deployment().DeploymentCount());
         }
-    }
+    
+        [Fact]
+        public void WritesKeepEntriesAnotherInstanceSavedSinceItLoaded()
+        {
+            TestData.Fresh();
+            Deployment stale = new Deployment();
+            Deployment other = new Deployment();
+            Thread.Sleep(20);
+            other.InsertEntry(Entry("PC1", DeploymentType.Install));
+            Thread.Sleep(20);
+            Assert.True(stale.InsertEntry(Entry("PC2", DeploymentType.Install)));
+            other.DeleteFirstNEntries(1);
+
+            Deployment read = new Deployment();
+            Assert.Equal(1, read.DeploymentCount());
+            Assert.Equal("PC2", read.GetFirstDeployment().Computer);
+        }
+}
 }

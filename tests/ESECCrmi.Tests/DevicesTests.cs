@@ -1,3 +1,4 @@
+using System.Threading;
 using ESECCrmi.DeviceData;
 using Security.Tests;
 using Xunit;
@@ -62,5 +63,39 @@ namespace ESECCrmi.Tests
             Assert.False(devices.DeleteVendor("v9"));
             Assert.True(devices.HasDevices("v1"));
         }
-    }
+    
+        [Fact]
+        public void ReloadKeepsTheVendorFilterAndSurvivesABadFile()
+        {
+            TestData.Fresh();
+            Devices devices = new Devices();
+            devices.AddNewDevice(Device("d1", "v1"));
+            devices.AddNewDevice(Device("d2", "v2"));
+            devices.Save();
+            Devices read = new Devices();
+            Assert.True(read.SelectVendor("v1"));
+            Thread.Sleep(20);
+            devices.Save();
+            read.Reload();
+            Assert.True(read.SelectVendor("v1"));
+            Assert.Equal("d1", read.GetFirstDevice().DeviceId);
+            Assert.Null(read.GetNextDevice());
+
+            Thread.Sleep(20);
+            Lay.File(Config.DevicesXml, "<bad");
+            read.Reload();
+            read.Save();
+            Assert.NotNull(new Devices().GetDevice("d2"));
+        }
+
+        [Fact]
+        public void OldDeviceListShowsUnsavedEdits()
+        {
+            TestData.Fresh();
+            Lay.File(Config.DevicesXml, "<ESECConfiguration><Devices /><Vendors /></ESECConfiguration>");
+            Devices_old devices = new Devices_old();
+            Assert.Equal(1, devices.InsertDevice(Device("d1", "v1")));
+            Assert.Equal("d1", devices.GetFirstDevice("").DeviceId);
+        }
+}
 }

@@ -1,3 +1,4 @@
+using System.Threading;
 using ESECCrmi.NotifyMsgs;
 using OpCommon;
 using Security.Tests;
@@ -78,6 +79,42 @@ namespace ESECCrmi.Tests
             Assert.Equal(-1, alerts.GoToEventNode("e9"));
             Assert.Equal(1, alerts.GoToEventNode("e1"));
             Assert.Null(alerts.GetEventProperty("missing"));
+        }
+
+        [Fact]
+        public void NotifyWritesKeepMessagesAnotherInstanceSaved()
+        {
+            TestData.Fresh();
+            NotifyMsgs.NotifyMsgs stale = new NotifyMsgs.NotifyMsgs();
+            NotifyMsgs.NotifyMsgs other = new NotifyMsgs.NotifyMsgs();
+            Thread.Sleep(20);
+            other.AddNewMessage(new ErrorMessage("Agent", MessageType.Error, "m1"));
+            Thread.Sleep(20);
+            stale.AddNewMessage(new ErrorMessage("Agent", MessageType.Error, "m2"));
+            other.DeleteFirstNMessages(1);
+
+            NotifyMsgs.NotifyMsgs read = new NotifyMsgs.NotifyMsgs();
+            Assert.Equal("m2", read.GetFirstMsg().MessageId);
+            Assert.Null(read.GetNextMsg().MessageId);
+        }
+
+        [Fact]
+        public void PendingAlertsLoadUnderTheLock()
+        {
+            TestData.Fresh();
+            string good = Lay.Read(Config.AlertsXml);
+            Lay.File(Config.AlertsXml, "<ESECConfiguration>");
+            PendingAlerts late = new PendingAlerts();
+            Lay.File(Config.AlertsXml, good);
+            PendingAlerts other = new PendingAlerts();
+            foreach (PendingAlerts alerts in new[] { other, late })
+            {
+                alerts.WaitOne();
+                Assert.Equal(1, alerts.AddUser(alerts == late ? "bob" : "alice"));
+                Assert.Equal(1, alerts.Save());
+                alerts.ReleaseMutex();
+            }
+            Assert.Equal(2, new PendingAlerts().UsersCount);
         }
 
         [Fact]

@@ -208,6 +208,10 @@ namespace ESECCrmi.DeploymentHistory
                     havingMutex = true;
                 }
 
+                // Reloaded under the lock, so entries another process saved since the last load
+                // are kept when the file is written below.
+                Reload();
+
                 //Insert in memory
                 if (!InsertSingleEntry(entry))
                 {
@@ -256,15 +260,12 @@ namespace ESECCrmi.DeploymentHistory
         /// <param name="entry"></param>
         private bool InsertSingleEntry(DeploymentEntry entry)
         {
-            // The list is appended before the XML node is built. If building the node throws, the
-            // list holds an entry that is not in the document.
+            // The list is appended only after the XML node is in the document, so a node that
+            // cannot be built or placed leaves the list unchanged.
             try
             {
                 if (m_deploymentsList != null)
                 {
-                    //Append to the list
-                    m_deploymentsList.Add(entry);
-
                     // Requires the root element ESECConfiguration; without it AppendChild below
                     // throws and the call returns false.
                     XmlNode xmlroot = m_xmlDoc.SelectSingleNode("ESECConfiguration");
@@ -322,6 +323,9 @@ namespace ESECCrmi.DeploymentHistory
                     newNode.Attributes.Append(newAtt);
 
                     xmlroot.AppendChild(newNode);
+
+                    //Append to the list
+                    m_deploymentsList.Add(entry);
 
                     return true;
                 }
@@ -404,6 +408,9 @@ namespace ESECCrmi.DeploymentHistory
                         havingMutex = true;
                     }
 
+                    // Reloaded under the lock, as in InsertEntry.
+                    Reload();
+
                     XmlNodeList nodeslist = m_xmlDoc.SelectNodes("ESECConfiguration/Deployment");
                     // The index counts only Deployment nodes, in the order set by the last
                     // GetFirstDeployment/GetNextDeployment walk.
@@ -454,6 +461,9 @@ namespace ESECCrmi.DeploymentHistory
                         mutex.WaitOne();
                         havingMutex = true;
                     }
+
+                    // Reloaded under the lock, as in InsertEntry.
+                    Reload();
 
                     XmlNode root = m_xmlDoc.SelectSingleNode("ESECConfiguration");
                     XmlNodeList deploymentsList = root.SelectNodes("Deployment");

@@ -54,7 +54,7 @@ namespace ESECCrmi.DeviceData
 		private string searchOriginalDeviceId;
 		private string lastVendorSelection;
 		/// <summary>
-		/// Set by every edit. The next device read then rebuilds activeDevices through
+		/// Set by every edit and reload. The next device read then rebuilds activeDevices through
 		/// SelectVendor(lastVendorSelection), which also resets deviceIndex to 0.
 		/// </summary>
 		private bool listsModified;
@@ -511,17 +511,19 @@ namespace ESECCrmi.DeviceData
 				if (m_lastRead < fileInfo.LastWriteTime.ToOADate())
 				{
 					// Deserialised outside the lock, so the lock is held only while the lists are
-					// swapped. A null result keeps the previous lists, but the cursors are still
-					// reset.
+					// swapped. A null result keeps the previous root object and lists, but the
+					// cursors are still reset.
 					DeviceAndVendorEntries temp = LoadXml();
                     lock (listLockObject)
                     {
-                        devicesAndVendors = temp;
-                        if (devicesAndVendors != null)
+                        if (temp != null)
                         {
+                            devicesAndVendors = temp;
                             devices = devicesAndVendors.DeviceEntries;
                             activeDevices = devices;
                             vendors = devicesAndVendors.VendorEntries;
+                            // The next device read filters the new list by the selected vendor.
+                            listsModified = true;
                         }
                     }
 					// The cursors indexed the old lists, so they restart at 0.
@@ -586,10 +588,17 @@ namespace ESECCrmi.DeviceData
 					}
 					File.Move(Config.DevicesXml + "_temp", Config.DevicesXml);
 				}
+				else
+				{
+					throw new Exception("Unable to write " + Config.DevicesXml + "_temp");
+				}
 			}
 			catch (Exception ex)
 			{
+				// Thrown on, as Reload does, so the caller knows the changes were not saved.
 				GFILog.LogEntry(GFILogType.Error, "Error while saving xml: " + ex.Message);
+				Exception ex1 = new Exception("Error saving Xml.", ex);
+				throw ex1;
 			}
 		}
 		#endregion

@@ -15,8 +15,8 @@ namespace ESECCrmi.DeviceData
     {
         private XmlDocument m_xmlDoc;
         /// <summary>
-        /// Cached device list for the first/next iteration; rebuilt from disk by UpdateList and
-        /// filtered by vendor when one is given.
+        /// Cached device list for the first/next iteration; rebuilt from the document by UpdateList
+        /// and filtered by vendor when one is given.
         /// </summary>
         private List<DeviceEntry> m_devicesList = new List<DeviceEntry>();
         private double m_lastRead;
@@ -45,6 +45,7 @@ namespace ESECCrmi.DeviceData
  
                 // Load the Xml file
                 m_xmlDoc.Load(Config.DevicesXml);
+                m_lastRead = DateTime.Now.ToOADate();
             }
             catch (Exception ex)
             {
@@ -72,16 +73,16 @@ namespace ESECCrmi.DeviceData
         }
 
         /// <summary>
-        /// Reloads the file from disk, so any unsaved edits to the document are lost. A null or
-        /// empty vendorId takes all devices.
+        /// Rebuilds the list from the in-memory document, so unsaved edits are listed too. A null
+        /// or empty vendorId takes all devices.
         /// </summary>
         private void UpdateList(string vendorId)
         {
             try
             {
-                m_xmlDoc.Load(Config.DevicesXml);
                 m_devicesList.Clear();
-                m_deviceIndex = 0;
+                // Before the first entry, so GetNextDevice after a rebuild gives entry 0.
+                m_deviceIndex = -1;
 
                 XmlNodeList nodes = m_xmlDoc.SelectNodes("ESECConfiguration/Devices/Device");
 
@@ -129,8 +130,6 @@ namespace ESECCrmi.DeviceData
                     }
                 }
 
-                m_lastRead = DateTime.Now.ToOADate();
-
                 // These flags and lastVendorId record which filter the cached list holds, so
                 // GetFirstDevice and GetNextDevice can tell when to rebuild it.
                 if(vendorId != null && vendorId != "")
@@ -144,9 +143,8 @@ namespace ESECCrmi.DeviceData
                     listUpdateAll = true;
                 }
 
-                m_lastRead = System.DateTime.Now.ToOADate();
                 // Clears the flag set by insert, update and remove, because the list now matches
-                // the file.
+                // the document.
                 deviceListModified = false;
 
                 if (vendorId == null)
@@ -210,8 +208,8 @@ namespace ESECCrmi.DeviceData
         }
 
         /// <summary>
-        /// Advances the cursor. A changed filter or an edit rebuilds the list and resets the cursor
-        /// to 0, so the call then returns the second entry, not the first.
+        /// Advances the cursor. A changed filter or an edit rebuilds the list and restarts the
+        /// cursor, so the call then returns the first entry.
         /// </summary>
         public DeviceEntry GetNextDevice(string vendorId)
         {
@@ -411,8 +409,8 @@ namespace ESECCrmi.DeviceData
                 // Append device to node
                 node.AppendChild(element);
 
-                // Makes the next first/next call reload from disk, which drops this insert unless
-                // Save was called before.
+                // Makes the next first/next call rebuild the list from the document, which then
+                // holds this insert.
                 deviceListModified = true;
 
                 return 1;
@@ -449,11 +447,12 @@ namespace ESECCrmi.DeviceData
                 node.Attributes["deviceCategory"].Value = device.DeviceCategory.ToString();
                 node.Attributes["originalDeviceID"].Value = device.OriginalDeviceId;
 
-                // Remove any existing port nodes for this device
+                // Remove any existing port nodes for this device. Count reads the whole selection
+                // first, so removing nodes does not cut the walk short.
                 XmlNodeList portnodes = node.SelectNodes("Port");
-                foreach (XmlNode portnode in portnodes)
+                for (int i = 0; i < portnodes.Count; i++)
                 {
-                    portnode.ParentNode.RemoveChild(portnode);
+                    portnodes[i].ParentNode.RemoveChild(portnodes[i]);
                 }
 
                 // Create port node for each port
@@ -675,6 +674,8 @@ namespace ESECCrmi.DeviceData
                 FileInfo fi = new FileInfo(Config.DevicesXml);
                 if (m_lastRead < fi.LastWriteTime.ToOADate())
                 {
+                    m_xmlDoc.Load(Config.DevicesXml);
+                    m_lastRead = DateTime.Now.ToOADate();
                     UpdateList(vendorId);
                 }
             }

@@ -159,6 +159,9 @@ namespace ESECCrmi.NotifyMsgs
 					this.mutex.WaitOne();
 					this.havingMutex = true;
 				}
+				// Reloaded under the lock, so messages another process saved since the last load
+				// are kept when the file is written below.
+				this.Reload();
 				XmlElement newnode = xmlDoc.CreateElement("Message");
 				XmlAttribute att = xmlDoc.CreateAttribute("module");
 				
@@ -279,6 +282,8 @@ namespace ESECCrmi.NotifyMsgs
 					this.mutex.WaitOne();
 					this.havingMutex = true;
 				}
+				// Reloaded under the lock, as in AddNewMessage.
+				this.Reload();
 				XmlNodeList list = xmlDoc.SelectNodes(this.rootNode + "/Message");
 				list[this.msgIndex].ParentNode.RemoveChild(list[this.msgIndex]);
 				xmlDoc.Save(Config.NotifyXml);
@@ -320,6 +325,8 @@ namespace ESECCrmi.NotifyMsgs
 					this.mutex.WaitOne();
 					this.havingMutex = true;
 				}
+				// Reloaded under the lock, as in AddNewMessage.
+				this.Reload();
 				XmlNode parent = xmlDoc.SelectSingleNode(this.rootNode);
 				XmlNodeList children = parent.SelectNodes("Message");
 			
