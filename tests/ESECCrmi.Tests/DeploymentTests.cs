@@ -75,7 +75,7 @@ namespace ESECCrmi.Tests
             history.DeleteFirstNEntries(10);
             Assert.Equal(0, new Deployment().DeploymentCount());
         }
-    
+
         [Fact]
         public void WritesKeepEntriesAnotherInstanceSavedSinceItLoaded()
         {
@@ -92,5 +92,5 @@ namespace ESECCrmi.Tests
             Assert.Equal(1, read.DeploymentCount());
             Assert.Equal("PC2", read.GetFirstDeployment().Computer);
         }
-}
+    }
 }

@@ -63,7 +63,7 @@ namespace ESECCrmi.Tests
             Assert.False(devices.DeleteVendor("v9"));
             Assert.True(devices.HasDevices("v1"));
         }
-    
+
         [Fact]
         public void ReloadKeepsTheVendorFilterAndSurvivesABadFile()
         {
@@ -97,5 +97,5 @@ namespace ESECCrmi.Tests
             Assert.Equal(1, devices.InsertDevice(Device("d1", "v1")));
             Assert.Equal("d1", devices.GetFirstDevice("").DeviceId);
         }
-}
+    }
 }
