@@ -48,7 +48,7 @@ namespace ESECCrmi.NotifyMsgs
 			}
 			catch(Exception ex)
 			{
-				GfiLogging.GFILog.LogError(string.Concat("Internal error occurred: ", ex.Message));
+				GfiLogging.GFILog.LogError("Internal error occurred: " + ex.Message);
 			}
 		}
 
