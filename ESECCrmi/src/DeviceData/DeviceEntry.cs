@@ -1,7 +1,7 @@
 #region / Using Directives 
 
 
-#endregion"
+#endregion
 
 namespace ESECCrmi.DeviceData
 {
