@@ -747,8 +747,8 @@ namespace ESECCrmi {
 		{
 			try
 			{
-				Serializer m_thisSerializer = new Serializer();
-				List<Computer> compList = (List<Computer>)m_thisSerializer.DeSerialize(typeof(List<Computer>), Config.ComputersXml);
+				Serializer serializer = new Serializer();
+				List<Computer> compList = (List<Computer>)serializer.DeSerialize(typeof(List<Computer>), Config.ComputersXml);
 				m_lastRead = DateTime.Now.ToOADate();
 
 				return compList;
@@ -768,7 +768,7 @@ namespace ESECCrmi {
 		{
 			try
 			{
-				Serializer m_thisSerializer = new Serializer();
+				Serializer serializer = new Serializer();
 				
 				List<Computer> currList;
 
@@ -781,7 +781,7 @@ namespace ESECCrmi {
 
 				// Writing to a side file first means a failed serialization leaves the existing
 				// file untouched. The file is replaced only when Serialize reports 1.
-				int result = m_thisSerializer.Serialize(currList,Config.ComputersXml + "_temp");
+				int result = serializer.Serialize(currList,Config.ComputersXml + "_temp");
 
 				if (result == 1)
 				{
