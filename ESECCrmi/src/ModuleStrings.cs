@@ -62,7 +62,7 @@ namespace ESECCrmi
 
                 // Too few args for the placeholders throws FormatException, which is logged, and
                 // the method returns "".
-                return msg = string.Format(msg, args);
+                return string.Format(msg, args);
             }
             catch (System.Exception e)
             {
