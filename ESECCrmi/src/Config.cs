@@ -47,7 +47,7 @@ namespace ESECCrmi
         /// <summary>
         /// Path to toolcfg_policies.xml
         /// </summary>
-         static private String m_policies_serialized = "";
+         static private String m_policiesXml = "";
         /// <summary>
         /// Path to toolcfg_settings.xml
         /// </summary>
@@ -220,7 +220,7 @@ namespace ESECCrmi
         /// </summary>
         static public String PoliciesXml
         {
-            get { return m_policies_serialized; }
+            get { return m_policiesXml; }
         }
 
         /// <summary>
@@ -478,7 +478,7 @@ namespace ESECCrmi
                 m_devicesXml = m_dataFolder + "toolcfg_devices.xml";
                 m_licensingXml = m_dataFolder + "toolcfg_licensing.xml";
                 m_alertsXml = m_dataFolder + "toolcfg_pendingalerts.xml";
-                m_policies_serialized = m_dataFolder + "toolcfg_policies.xml";
+                m_policiesXml = m_dataFolder + "toolcfg_policies.xml";
                 m_settingsXml = m_dataFolder + "toolcfg_settings.xml";
                 m_updatesXml = m_dataFolder + "toolcfg_updates.xml";
                 m_brandingXml = m_dataFolder + "General\\branding.xml";
