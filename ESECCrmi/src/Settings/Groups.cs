@@ -298,18 +298,18 @@ namespace ESECCrmi.Settings
     {
       try
       {
-        XmlNode groupsNode;
+        XmlNode groupNode;
         // Unlike GroupExists, the name match here is on the name attribute and so is case
         // sensitive; only the first match is removed.
         if (groupNameUsed)
-          groupsNode = m_xmlDoc.SelectSingleNode("ESECConfiguration/Groups/Group[@name=\"" + group + "\"]");
+          groupNode = m_xmlDoc.SelectSingleNode("ESECConfiguration/Groups/Group[@name=\"" + group + "\"]");
         else
-          groupsNode = m_xmlDoc.SelectSingleNode("ESECConfiguration/Groups/Group[@id=\"" + group + "\"]");
+          groupNode = m_xmlDoc.SelectSingleNode("ESECConfiguration/Groups/Group[@id=\"" + group + "\"]");
 
-        if (groupsNode == null)
+        if (groupNode == null)
           return false;
 
-        groupsNode.ParentNode.RemoveChild(groupsNode);
+        groupNode.ParentNode.RemoveChild(groupNode);
         return true;
       }
       catch (Exception ex)
@@ -410,9 +410,9 @@ namespace ESECCrmi.Settings
 
         XmlElement userNode = m_xmlDoc.CreateElement("User");
 
-        XmlAttribute userName_attr = m_xmlDoc.CreateAttribute("id");
-        userName_attr.Value = userId;
-        userNode.Attributes.Append(userName_attr);
+        XmlAttribute userId_attr = m_xmlDoc.CreateAttribute("id");
+        userId_attr.Value = userId;
+        userNode.Attributes.Append(userId_attr);
 
         m_groupNodeList[m_indexOfGroupNodes].AppendChild(userNode);
         // The new user is the last child, so it becomes the current user.
@@ -430,11 +430,11 @@ namespace ESECCrmi.Settings
     {
       try
       {
-        XmlNode groupsNode = m_groupNodeList[m_indexOfGroupNodes].SelectSingleNode("User[@id=\"" + userId + "\"]");
-        if (groupsNode == null)
+        XmlNode userNode = m_groupNodeList[m_indexOfGroupNodes].SelectSingleNode("User[@id=\"" + userId + "\"]");
+        if (userNode == null)
           return false;
 
-        groupsNode.ParentNode.RemoveChild(groupsNode);
+        userNode.ParentNode.RemoveChild(userNode);
         return true;
       }
       catch (Exception ex)
@@ -476,13 +476,13 @@ namespace ESECCrmi.Settings
       {
         // Removes the id from every group, not just the current one; returns true also when no
         // group held it.
-        XmlNodeList groupsNodeList = m_xmlDoc.SelectNodes("ESECConfiguration/Groups/Group/User[@id=\"" + userId + "\"]");
-        if (groupsNodeList == null)
+        XmlNodeList userNodeList = m_xmlDoc.SelectNodes("ESECConfiguration/Groups/Group/User[@id=\"" + userId + "\"]");
+        if (userNodeList == null)
           return false;
 
         // Count reads the whole list before the first removal, so removing cannot end the walk early.
-        for (int i = 0; i < groupsNodeList.Count; i++)
-          groupsNodeList[i].ParentNode.RemoveChild(groupsNodeList[i]);
+        for (int i = 0; i < userNodeList.Count; i++)
+          userNodeList[i].ParentNode.RemoveChild(userNodeList[i]);
 
         return true;
       }
@@ -498,23 +498,23 @@ namespace ESECCrmi.Settings
       try
       {
         string[] groupIds;
-        XmlNodeList groupsNodeList = m_xmlDoc.SelectNodes("ESECConfiguration/Groups/Group/User[@id=\"" + userId + "\"]");
-        if (groupsNodeList == null)
+        XmlNodeList userNodeList = m_xmlDoc.SelectNodes("ESECConfiguration/Groups/Group/User[@id=\"" + userId + "\"]");
+        if (userNodeList == null)
           return null;
 
-        groupIds = new string[groupsNodeList.Count];
+        groupIds = new string[userNodeList.Count];
         int i = 0;
-        foreach (XmlNode groupsNode in groupsNodeList)
+        foreach (XmlNode userNode in userNodeList)
         {
           // Groups without an id leave a null entry in the result, so the array length still
           // equals the number of memberships.
-          if (groupsNode.ParentNode.Attributes["id"] == null)
+          if (userNode.ParentNode.Attributes["id"] == null)
           {
             GFILog.LogEntry(GFILogType.Error, "Found group with no group id!");
             i++;
             continue;
           }
-          groupIds[i] = groupsNode.ParentNode.Attributes["id"].Value;
+          groupIds[i] = userNode.ParentNode.Attributes["id"].Value;
           i++;
         }
 
