@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Xml;
-using System.Globalization;
 
 using GfiLogging;
 
@@ -288,7 +287,7 @@ namespace ESECCrmi.Settings
         m_xmlDoc.Load(Config.AlertingXml);
         // Must run before the nextid read, because a missing EmailServers element or nextid
         // attribute throws there and is only logged, leaving nextId at its previous value.
-        m_lastRead = System.Convert.ToDouble(DateTime.Now.ToOADate(), new CultureInfo("en-US"));
+        m_lastRead = DateTime.Now.ToOADate();
 
         // Alerting uses the Section attribute with a capital S, unlike the licensing file's
         // section.
