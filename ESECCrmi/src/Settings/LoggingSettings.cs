@@ -67,9 +67,9 @@ namespace ESECCrmi.Settings
 
                 if (mainNode.Attributes[propertyName] == null)
                 {
-                    var temp = xmlDoc.CreateAttribute(propertyName);
-                    temp.Value = propertyValue;
-                    mainNode.Attributes.Append(temp);
+                    var attribute = xmlDoc.CreateAttribute(propertyName);
+                    attribute.Value = propertyValue;
+                    mainNode.Attributes.Append(attribute);
                 }
                 else
                     mainNode.Attributes[propertyName].Value = propertyValue;
