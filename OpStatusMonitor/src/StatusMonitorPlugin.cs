@@ -232,7 +232,6 @@ namespace OpStatusMonitor
        
 
         
-        //METHOD: StartListen
         private void StartListen()
         {
 
@@ -267,7 +266,6 @@ namespace OpStatusMonitor
                 GFILog.LogEntry(GFILogType.Error, "Error why trying to start listening on StatusMonitor OP: {0}", err.Message);
             }
         }
-        //METHOD: StopListen
         private void StopListen()
         {
             try
