@@ -343,23 +343,23 @@ namespace OpStatusMonitor
                         action.protocolName = protocolName;
                         action.data = dataObject;
 
-                        foreach (String uu in activeUIList)
+                        foreach (String uiUrl in activeUIList)
                         {
                             try
                             {
-                                ui_Transfer = (TransferClass)Activator.GetObject(typeof(TransferClass), uu);
+                                ui_Transfer = (TransferClass)Activator.GetObject(typeof(TransferClass), uiUrl);
                                 ui_Transfer.CallServer(action);
-                                GFILog.LogInfo("Notification sent to UI: {0}", uu);
+                                GFILog.LogInfo("Notification sent to UI: {0}", uiUrl);
                             }
                             catch (RemotingException err)
                             {
-                                GFILog.LogError("Error communicating with UI: {0}. Removing UI instance {1} from active UI list.", err.Message, uu);
+                                GFILog.LogError("Error communicating with UI: {0}. Removing UI instance {1} from active UI list.", err.Message, uiUrl);
                                 
                                 //Schedule for removal
                                 try
                                 {
-                                    if (!removeUIList.Contains(uu))
-                                        removeUIList.Add(uu);
+                                    if (!removeUIList.Contains(uiUrl))
+                                        removeUIList.Add(uiUrl);
                                 }
                                 catch (Exception) { }
                             }
