@@ -62,10 +62,7 @@ namespace ESECCrmi
         {
             try
             {
-                XmlNode cNode = null;
-                foreach (XmlNode node in xmlDoc.SelectNodes("ESECConfiguration/Policies/Policy[@policyName]"))
-                    if (cNode == null && node.Attributes["policyName"].Value == policyName)
-                        cNode = node;
+                XmlNode cNode = FindPolicyNode(policyName);
 
                 if (cNode == null)
                     return "";
@@ -77,6 +74,18 @@ namespace ESECCrmi
                 GFILog.LogEntry(GFILogType.Error, "Unable to determine whether policy with name {0} exists: " + ex.Message, policyName);
                 return "";
             }
+        }
+
+        /// <summary>
+        /// The first policy with exactly this name, or null. The name is matched in code, not put
+        /// into the XPath.
+        /// </summary>
+        private XmlNode FindPolicyNode(string policyName)
+        {
+            foreach (XmlNode node in xmlDoc.SelectNodes("ESECConfiguration/Policies/Policy[@policyName]"))
+                if (node.Attributes["policyName"].Value == policyName)
+                    return node;
+            return null;
         }
 
         public string PolicyIdExists(string policyGuid)
@@ -133,10 +142,7 @@ namespace ESECCrmi
         {
             try
             {
-                XmlNode xNode = null;
-                foreach (XmlNode node in xmlDoc.SelectNodes("ESECConfiguration/Policies/Policy[@policyName]"))
-                    if (xNode == null && node.Attributes["policyName"].Value == policyName)
-                        xNode = node;
+                XmlNode xNode = FindPolicyNode(policyName);
                 // The per-policy settings file is named after the GUID with its dashes removed, so
                 // the same form is used to find it.
                 string policyGuid = xNode.Attributes["policyGUID"].Value.Replace("-", "");
